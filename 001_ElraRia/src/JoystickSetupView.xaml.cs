@@ -1,0 +1,77 @@
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.ComponentModel;
+using CaptoSuite.Model.Entities;
+using SolvoMexNet.Base.BoardSetup;
+using ElraRia.Pages;
+using SolvoMexNet.Base.Board;
+using SolvoMexNet.Base.Tools;
+using CaptoSuite.Model.SensorAxes;
+
+namespace ElraRia
+{
+    /// <summary>
+    /// Interaction logic for JoystickSetupView.xaml
+    /// </summary>
+    public partial class JoystickSetupView : Page, IDisplayedContent
+    {
+        private readonly BoardItem board;
+        private readonly SolvoMexNet.Base.BoardSetup.JoystickSetup setup;
+
+        public object MenuItem => null;
+        public string NavigationTitle => board.Title;
+        public string NavigationDetail => "Joystick Setup";
+
+        public JoystickSetupView(BoardItem board)
+        {
+            this.board = board;
+            // Works on a copy of the board's joystick setup, so edits reach the board only when it
+            // is assigned back.
+            this.setup = new SolvoMexNet.Base.BoardSetup.JoystickSetup(board.JoystickSetup);
+
+            InitializeComponent();
+
+            ReadDescriptor();
+
+            MotionLinkPanel.Board = board;
+            // Motion may be linked to either joystick axes or gamepad axes.
+            MotionLinkPanel.EnclosureProviders = new IEnclosureProvider[] { EnclosureFactory.JoystickAxes, EnclosureFactory.GamepadAxes };
+            MotionLinkPanel.PropertyChanged += MotionLink_PropertyChanged;
+            // Set the links after subscribing; assigning them may raise PropertyChanged, which
+            // writes them back into the setup.
+            MotionLinkPanel.MotionLinks = setup.AxisMotionLinks.ToArray();
+
+            // When the board asks for data, hand it the edited setup even if the page is still
+            // open.
+            this.board.DataRequested += delegate
+            {
+                this.board.JoystickSetup = this.setup;
+            };
+        }
+
+        private void ReadDescriptor()
+        {
+            MotionLinkPanel.Descriptors = board.GetJoystickMotionLinkAxes();
+        }
+
+        private void MotionLink_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            setup.AxisMotionLinks = MotionLinkPanel.MotionLinks;
+        }
+
+        public void ContentAppeared()
+        {
+            MotionLinkPanel.ContentAppeared();
+        }
+
+        public void ContentDisappeared()
+        {
+            MotionLinkPanel.ContentDisappeared();
+
+            // Save the edits to the board when the page is left.
+            board.JoystickSetup = setup;
+        }
+    }
+}

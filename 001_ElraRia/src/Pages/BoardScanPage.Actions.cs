@@ -1,0 +1,11 @@
+using System;
+using SolvoMexNet;
+using SolvoMexNet.Base.Board;
+
+namespace ElraRia.Pages
+{
+    /// <summary>
+    /// Sender is typed as the page itself so handlers need no cast.
+    /// </summary>
+    public delegate void BoardScanEventHandler(BoardScanPage boardScanPage, EventArgs e);
+}

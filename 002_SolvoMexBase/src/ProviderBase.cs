@@ -1,0 +1,30 @@
+using System;
+using System.Windows;
+
+namespace SolvoMex.Base
+{
+   /// <summary>
+   /// Smoothing presets, ordered from fastest response to smoothest output.
+   /// </summary>
+   [Serializable]
+   public enum SensorConfiguration
+   {
+      Fast,
+      Balanced,
+      Smooth
+   }
+
+   /// <summary>
+   /// Six axis directions, as opposite pairs.
+   /// </summary>
+   [Serializable]
+   public enum VectorDirection
+   {
+      Forward,
+      Backward,
+      Left,
+      Right,
+      Down,
+      Up
+   }
+}

@@ -1,0 +1,11 @@
+namespace SolvoMex.Net.Gatt
+{
+	public enum WriteOption
+	{
+		WriteWithResponse,
+        /// <summary>
+        /// WriteWithoutResponse gives no confirmation that the device received the write.
+        /// </summary>
+        WriteWithoutResponse
+	}
+}
