@@ -11,7 +11,9 @@ namespace SolvoMex.Base
    {
       Fast,
       Balanced,
-      Smooth
+      Smooth,
+      Keyboard,
+      Reset
    }
 
    /// <summary>

@@ -68,7 +68,7 @@ namespace SolvoMex.Net.Board
                 UnpackSensor(bits.ExtractUInt32(0, 12)),
                 UnpackSensor(bits.ExtractUInt32(12, 12)),
                 UnpackSensor(bits.ExtractUInt32(24, 12)),
-                UnpackSensor(bits.ExtractUInt32(32, 12)),
+                UnpackSensor(bits.ExtractUInt32(36, 12)),
                 UnpackSensor(bits.ExtractUInt32(48, 12)),
                 UnpackSensor(bits.ExtractUInt32(64, 12)),
                 UnpackSensor(bits.ExtractUInt32(76, 12)),

@@ -24,7 +24,7 @@ namespace SolvoMex.Net.Board
         }
     }
 
-    internal class BoardCentralStub : SolvoMex.Base.IBoardCentral
+    internal class BoardCentralStub : IBoardCentral
     {
         List<IBoardFiberPeripheral> peripherals;
 
