@@ -5,15 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
-using SolvoMexNet.Base.Core;
-using SolvoMexNet.Base.Board;
-using SolvoMexNet.Base.Tools;
-using SolvoMexNet.Base.BoardSetup;
+using SolvoMex.Base;
+using SolvoMex.Net.Board;
 
-using CaptoSuite.Model.Entities;
-using CaptoSuite.VM.Base;
-using CaptoSuite.Model.SensorAxes;
-using CaptoSuite.Model.SensorDetectors;
+using ElraRia.VM;
 
 using ElraRia.Pages;
 
@@ -32,12 +27,12 @@ namespace ElraRia
 
 		// MARK: Fields
 		private readonly BoardItem board;
-		private readonly AccelSetup setup;
+		private readonly AccelerationSetup setup;
 
 		private int descriptorIndex;
 		private int triggerIndex;
 
-		private IReadOnlyList<AccelAxis> descriptors;
+		private IReadOnlyList<AccelerationDescriptor> descriptors;
 
 
 
@@ -54,8 +49,8 @@ namespace ElraRia
 			this.board = board;
 			// Edits go to this copy; it is written back to the board only when the page disappears
 			// or the board requests data.
-			this.setup = new AccelSetup(board.AccelSetup);
-			this.descriptors = board.GetAccelAxes();
+			this.setup = new AccelerationSetup(board.AccelerationSetup);
+			this.descriptors = new AccelerationDescriptorProvider(board).Descriptors();
 
 			this.InitializeComponent();
 			this.UpdateAxesImageUI();
@@ -68,7 +63,7 @@ namespace ElraRia
 			this.UpdateWarningUI(Warning.Success);
 
 			this.board.DataRequested += sender => {
-				board.AccelSetup = setup;
+				board.AccelerationSetup = setup;
 			};
 		}
 
@@ -99,7 +94,7 @@ namespace ElraRia
 				this.board.Stream -= this.BoardPeripheral_BoardStream;
 				await this.board.ReleaseStreamAsync(BoardStreamType.Acceleration);
 
-				this.board.AccelSetup = this.setup;
+				this.board.AccelerationSetup = this.setup;
 				
 				this.UpdateWarningUI(Warning.Success);
 			}
@@ -200,12 +195,12 @@ namespace ElraRia
 
 			switch (board.Position)
 			{
-				case BoardBodyPosition.LeftWrist:
-				case BoardBodyPosition.LeftAnkle:
+				case BoardPosition.LeftSensor:
+				case BoardPosition.LeftGlove:
 					path = "left-acceleration.jpg";
 					break;
-				case BoardBodyPosition.RightWrist:
-				case BoardBodyPosition.RightAnkle:
+				case BoardPosition.RightSensor:
+				case BoardPosition.RightGlove:
 					path = "right-acceleration.jpg";
 					break;
 			}
@@ -234,7 +229,7 @@ namespace ElraRia
 			// detected value.
 			var linkIndex = descriptorIndex;
 			var descriptor = descriptors[linkIndex];
-			var detector = new AccelAxisDetector(board) { ExpectedDirection = descriptor.RealAxis };
+			var detector = new AxisAccelerationDetector(board) { ExpectedDirection = descriptor.RealAxis };
 
 			detector.PropertyChanged += (obj, propertyArgs) => {
 				switch (propertyArgs.PropertyName)
@@ -242,15 +237,14 @@ namespace ElraRia
 					case nameof(detector.Status):
 						switch (detector.Status)
 						{
-							case SensorDetectorStatus.Idle:
-							case SensorDetectorStatus.Working:
+							case AxisAccelerationDetectorStatus.Progress:
 								break;
 
-							case SensorDetectorStatus.Finished:
+							case AxisAccelerationDetectorStatus.Ended:
 								// A null result means detection finished without a usable reading.
-								if (detector.DetectedValue != null)
+								if (detector.DetectedAcceleration != null)
 								{
-									var value = (Vector3f) detector.DetectedValue;
+									var value = (Vector3f) detector.DetectedAcceleration;
 
 									var links = setup.TriggerLinks.ToArray();
 									var trigger = this.TriggerPanel.AccelerationTrigger();

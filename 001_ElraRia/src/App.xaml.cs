@@ -1,11 +1,8 @@
 using System;
 using System.Windows;
-using CaptoSuite.Model;
-using CaptoSuite.Model.Entities;
-using SolvoMexNet.Base.Core;
-using SolvoMexNet.Base.Peripheral;
-using SolvoMexNet.BLE.Winapi;
-using SolvoMexNet.Wired;
+using SolvoMex.Base;
+using SolvoMex.Net.Board;
+using SolvoMex.Net.Dongle;
 
 namespace ElraRia
 {
@@ -22,8 +19,6 @@ namespace ElraRia
 			Package.WiredProvider = this;
 			Package.LoggerProvider = this;
 			Package.FileManager = this;
-			// The carrier library keeps its own logger provider apart from the model's Package.
-			SolvoMexNet.Carrier.Package.LoggerProvider = this;
 		}
 
 		protected override void OnDeactivated(EventArgs e)
@@ -32,25 +27,20 @@ namespace ElraRia
 			BoardSuite.Suite.OnDeactivated();
 		}
 
-		public IPeripheralCentral GetBoardAdapter()
+		public IBoardCentral GetBoardAdapter()
 		{
-			// The adapter is looked up anew on every call.
-			var adapterScanner = new AdapterScanner();
-			var name = adapterScanner.FindAdapter();
-
-			var factory = new SolvoMexNet.Carrier.BoardFactory(name);
-			return factory.GetBoardCentral();
+			// A new central on every call.
+			var factory = new BoardFactory();
+			return factory.MakeBoardCentral();
 		}
-		public IPeripheralCentral GetFirmwareAdapter()
+		public IDongleManager GetFirmwareAdapter()
 		{
-			var factory = new WiredFactory();
-			return factory.GetFirmwareCentral();
+			return DongleFactory.MakeDongleManager();
 		}
 
-		public IPeripheralCentral GetBootloaderAdapter()
+		public IDongleManager GetBootloaderAdapter()
 		{
-			var factory = new WiredFactory();
-			return factory.GetBootloaderCentral();
+			return DongleFactory.MakeDongleManager();
 		}
 
 		public ILogger GetLogger(string name)

@@ -3,11 +3,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-using SolvoMexNet.Base.Tools;
-using SolvoMexNet.Base.Board;
-using SolvoMexNet.Base.BoardSetup;
+using SolvoMex.Base;
+using SolvoMex.Net.Board;
 
-using CaptoSuite.Model.Entities;
 
 using ElraRia.Pages;
 

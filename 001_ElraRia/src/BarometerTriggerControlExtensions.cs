@@ -1,4 +1,4 @@
-using SolvoMexNet.Base.Board;
+using SolvoMex.Base;
 
 using ElraRia.Pages;
 

@@ -3,8 +3,8 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using CaptoSuite.Model.Entities;
-using CaptoSuite.VM.Base;
+using ElraRia.VM;
+using SolvoMex.Base;
 
 namespace ElraRia
 {
@@ -18,7 +18,7 @@ namespace ElraRia
         readonly BoardItem board;
         ElraRia.Pages.BoardMenuPage menuItem;
 
-        public CaptoSuite.Model.Entities.BoardItem Board
+        public BoardItem Board
         {
             get
             {
@@ -61,7 +61,7 @@ namespace ElraRia
 
             try
             {
-                var compassType = SolvoMexNet.Base.Board.BoardStreamType.Compass;
+                var compassType = BoardStreamType.Compass;
                 await board.RequestStreamAsync(compassType);
             }
             catch
@@ -84,7 +84,7 @@ namespace ElraRia
 
             try
             {
-                var compassType = SolvoMexNet.Base.Board.BoardStreamType.Compass;
+                var compassType = BoardStreamType.Compass;
                 await board.ReleaseStreamAsync(compassType);
             }
             catch
@@ -233,9 +233,8 @@ namespace ElraRia
         private void FirmwareMaintainceButton_Click(object sender, RoutedEventArgs e)
         {
             IDisplayedContent page = null;
-            var wired = model.Peripheral as SolvoMexNet.Base.Peripheral.Wired.IWiredPeripheral;
 
-            page = new BoardFirmwarePage(wired);
+            page = new BoardUSBPage();
 
             MainWindow.Current.Push(page);
         }
@@ -248,7 +247,7 @@ namespace ElraRia
             {
                 // The returned task is not awaited, so the catch only sees errors thrown
                 // synchronously; the warning is cleared before the write completes.
-                board.WriteMagnetismUsedAsync(!board.MagnetismUsed);
+                board.Peripheral.MagnetormeterStateWriteAsync(!board.Peripheral.MagnetormeterState);
                 UpdateWarningUI(false, null);
             }
             catch
@@ -301,7 +300,7 @@ namespace ElraRia
                 // swallowed, so no toast appears rather than an error.
                 try
                 {
-                    var suiteVersion = new SolvoMexNet.Base.Board.FirmwareVersion(suiteVersionString);
+                    var suiteVersion = new FirmwareDescriptor(suiteVersionString);
                     // Only a strictly newer remote version counts; an equal or older one shows
                     // nothing.
                     var firmwareUpdateAvailable = suiteVersion.CompareTo(current) > 0;
@@ -320,7 +319,7 @@ namespace ElraRia
                                 if (Uri.TryCreate(product.Link, UriKind.Absolute, out link) &&
                                     (link.Scheme == Uri.UriSchemeHttp || link.Scheme == Uri.UriSchemeHttps))
                                 {
-                                    Process.Start(link.AbsoluteUri);
+                                    Process.Start(new ProcessStartInfo(link.AbsoluteUri) { UseShellExecute = true });
                                 }
                             })
                         };

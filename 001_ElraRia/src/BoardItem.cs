@@ -216,6 +216,11 @@ namespace ElraRia
         public event BoardStreamEventHandler Stream;
 
         /// <summary>
+        /// Raised before the properties are sent, so open setup pages hand in their edits.
+        /// </summary>
+        public event Action<BoardItem> DataRequested;
+
+        /// <summary>
         /// Every stream with at least one requester gets a fixed share: 3 slots each, or 1 for
         /// magnetism. The rest is split evenly between mouse, keyboard and joystick, and any
         /// remainder is left unused. Example: 7 slots left gives 2 each, with 1 unused.
@@ -502,6 +507,8 @@ namespace ElraRia
         /// </summary>
         public async Task SendPropertiesAsync()
         {
+            DataRequested?.Invoke(this);
+
             bool mouseSetupChanged = !mouseSetup.Equals(boardPeripheral.MouseSetup);
             bool joystickSetupChanged = !joystickSetup.Equals(boardPeripheral.JoystickSetup);
             bool fingerSetupChanged = !fingerSetup.Equals(boardPeripheral.FingerSetup);

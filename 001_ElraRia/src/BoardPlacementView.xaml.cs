@@ -7,6 +7,8 @@ using System.Windows.Documents;
 
 using SolvoMex.Base;
 
+using ElraRia.VM;
+
 namespace ElraRia
 {
     /// <summary>
@@ -24,7 +26,7 @@ namespace ElraRia
         /// Selected position, 0 to 9, matching the radio buttons.
         /// </summary>
         int sensorIndex = 0;
-        List<SensorPositionDisplayItem> displayItems;
+        List<ExternalSensorModel> displayItems;
 
         public BoardPlacementView(BoardItem board)
         {
@@ -40,11 +42,11 @@ namespace ElraRia
         public void ContentAppeared()
         {
             var items = ExternalSensorAssembly.PossibleSensors
-                .Select(x => new SensorPositionDisplayItem(x)).ToList();
+                .Select(x => new ExternalSensorModel(x)).ToList();
 
             // The null entry at index 0 stands for "no sensor"; selecting it removes the sensor at
             // the current position.
-            items.Insert(0, new SensorPositionDisplayItem(null));
+            items.Insert(0, new ExternalSensorModel(null));
 
             this.displayItems = items;
             this.SensorTypesComboBox.ItemsSource = items;
@@ -171,7 +173,7 @@ namespace ElraRia
 
         private void SensorTypesComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var item = this.SensorTypesComboBox.SelectedItem as SensorPositionDisplayItem;
+            var item = this.SensorTypesComboBox.SelectedItem as ExternalSensorModel;
             if (item == null)
             {
                 return;

@@ -19,19 +19,19 @@ namespace ElraRia
             this.suite = suite;
         }
 
-        public void Save(string fileName)
+        public void Save(System.IO.Stream stream)
         {
             XmlDocument doc = SuiteDocument(suite);
-            doc.Save(fileName);
+            doc.Save(stream);
         }
 
-        public void Load(string fileName)
+        public void Load(System.IO.Stream stream)
         {
             XmlDocument doc = new XmlDocument();
             // Prevents the parser from fetching external DTDs or entities referenced by the file
             // while it loads.
             doc.XmlResolver = null;
-            doc.Load(fileName);
+            doc.Load(stream);
             XmlNode suiteNode = doc.SelectSingleNode("Boards");
             XmlNodeList boardNodes = suiteNode.SelectNodes("Board");
             // Boards are matched to the existing suite by their position in the file, not by any

@@ -1,12 +1,11 @@
-using CaptoSuite.Model.Entities;
-using SolvoMexNet.Base.Tools;
+using SolvoMex.Base;
 using ElraRia.Pages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using VM;
+using ElraRia.VM;
 
 namespace ElraRia
 {
@@ -127,12 +126,12 @@ namespace ElraRia
             // Any other orientation value leaves both buttons unchecked.
             switch (userInfo.Orientation)
             {
-                case PlateOrientation.Horizontal:
+                case BoardOrientation.Horizontal:
                     // Checking a button raises OrientationButton_Checked, which stores the same
                     // orientation again.
                     HorizontalOrientationButton.IsChecked = true;
                     break;
-                case PlateOrientation.Vertical:
+                case BoardOrientation.Vertical:
                     VerticalOrientationButton.IsChecked = true;
                     break;
             }
@@ -185,9 +184,9 @@ namespace ElraRia
             if (!IsInitialized)
                 return;
             if (sender == VerticalOrientationButton)
-                userInfo.Orientation = PlateOrientation.Vertical;
+                userInfo.Orientation = BoardOrientation.Vertical;
             else if (sender == HorizontalOrientationButton)
-                userInfo.Orientation = PlateOrientation.Horizontal;
+                userInfo.Orientation = BoardOrientation.Horizontal;
             else
                 throw new IndexOutOfRangeException();
         }

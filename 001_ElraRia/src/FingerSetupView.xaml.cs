@@ -3,12 +3,9 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using CaptoSuite.Model.Entities;
-using CaptoSuite.Model.SensorDetectors;
-using CaptoSuite.VM.Base;
-using SolvoMexNet.Base.Board;
-using SolvoMexNet.Base.BoardSetup;
-using SolvoMexNet.Base.Tools;
+using ElraRia.VM;
+using SolvoMex.Base;
+using SolvoMex.Net.Board;
 
 namespace ElraRia
 {
@@ -111,7 +108,7 @@ namespace ElraRia
             TriggerComboBox.SelectedIndex = 0;
             try
             {
-                var sensorValues = SolvoMexNet.Base.Board.BoardStreamType.Sensors;
+                var sensorValues = BoardStreamType.Sensors;
                 await board.RequestStreamAsync(sensorValues);
             }
             catch
@@ -124,7 +121,7 @@ namespace ElraRia
         {
             try
             {
-                var sensorValues = SolvoMexNet.Base.Board.BoardStreamType.Sensors;
+                var sensorValues = BoardStreamType.Sensors;
                 await board.ReleaseStreamAsync(sensorValues);
             }
             catch
@@ -166,7 +163,7 @@ namespace ElraRia
                 return;
             }
 
-            var formatter = new MetricFormatter();
+            var formatter = new BoardValueFormatter();
 
             // state is a 0..1 fraction; for example 0.37 gives a bar value of 37 on the 0..100
             // scale.
@@ -286,15 +283,15 @@ namespace ElraRia
             OverlayFrame.Content = content;
             OverlayFrame.Visibility = Visibility.Visible;
 
-            // The overlay stays up until the detector reports Finished; the outcome is reported by
+            // The overlay stays up until the detector's pass ends; the outcome is reported by
             // toast either way.
             detector.PropertyChanged += (o, propertyArgs) =>
             {
                 var property = propertyArgs.PropertyName;
-                if (property == nameof(detector.Status) && detector.Status == SensorDetectorStatus.Finished)
+                if (property == nameof(detector.Status) && detector.Status != SensorValueDetectorStatus.Detection)
                 {
                     var success = false;
-                    if (detector.IsDetected)
+                    if (detector.Status == SensorValueDetectorStatus.Detected)
                     {
                         var sensors = setup.Sensors.ToArray();
                         var link = sensors[sensorIndex];

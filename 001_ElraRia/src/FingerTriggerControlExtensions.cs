@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using SolvoMexNet.Base.Board;
+using SolvoMex.Base;
 using ElraRia.Pages;
 
 namespace ElraRia

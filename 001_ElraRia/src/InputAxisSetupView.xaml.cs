@@ -2,9 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using CaptoSuite.Model.Entities;
-using CaptoSuite.VM.Base;
-using SolvoMexNet.Base.Board;
+using ElraRia.VM;
+using SolvoMex.Base;
+using SolvoMex.Net.Board;
 using ElraRia.Pages;
 
 namespace ElraRia
@@ -53,7 +53,7 @@ namespace ElraRia
 		}
 
 		private readonly BoardItem board;
-		private readonly SolvoMexNet.Base.BoardSetup.InputAxisSetup setup;
+		private readonly InputAxisSetup setup;
 		private readonly InputAxisSetupModel model;
 
 		public object MenuItem => null;
@@ -99,7 +99,7 @@ namespace ElraRia
 		{
 			try
 			{
-				await board.RequestStreamAsync(SolvoMexNet.Base.Board.BoardStreamType.Motion);
+				await board.RequestStreamAsync(BoardStreamType.Motion);
 				UpdateWarningUI(Warning.Success);
 			}
 			catch
@@ -114,7 +114,7 @@ namespace ElraRia
 		{
 			try
 			{
-				await board.ReleaseStreamAsync(SolvoMexNet.Base.Board.BoardStreamType.Motion);
+				await board.ReleaseStreamAsync(BoardStreamType.Motion);
 				// Commit runs only if releasing the stream succeeded; a failed release skips
 				// saving and shows the warning.
 				model.Commit();

@@ -3,12 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
-using CaptoSuite.Model.Entities;
-using SolvoMexNet.Base.BoardSetup;
+using SolvoMex.Net.Board;
 using ElraRia.Pages;
-using SolvoMexNet.Base.Board;
-using SolvoMexNet.Base.Tools;
-using CaptoSuite.Model.SensorAxes;
+using SolvoMex.Base;
 
 namespace ElraRia
 {
@@ -18,7 +15,7 @@ namespace ElraRia
     public partial class JoystickSetupView : Page, IDisplayedContent
     {
         private readonly BoardItem board;
-        private readonly SolvoMexNet.Base.BoardSetup.JoystickSetup setup;
+        private readonly JoystickSetup setup;
 
         public object MenuItem => null;
         public string NavigationTitle => board.Title;
@@ -29,7 +26,7 @@ namespace ElraRia
             this.board = board;
             // Works on a copy of the board's joystick setup, so edits reach the board only when it
             // is assigned back.
-            this.setup = new SolvoMexNet.Base.BoardSetup.JoystickSetup(board.JoystickSetup);
+            this.setup = new JoystickSetup(board.JoystickSetup);
 
             InitializeComponent();
 
@@ -53,7 +50,7 @@ namespace ElraRia
 
         private void ReadDescriptor()
         {
-            MotionLinkPanel.Descriptors = board.GetJoystickMotionLinkAxes();
+            MotionLinkPanel.Descriptors = new JoystickAxisDescriptorProvider(board).Descriptors();
         }
 
         private void MotionLink_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -10,12 +10,11 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using NLog;
 
-using SolvoMexNet.Base;
-using SolvoMexNet.Base.Core;
-using SolvoMexNet.Base.BoardSetup;
+using SolvoMex.Base;
+using SolvoMex.Net.Board;
 
-using VMBase = CaptoSuite.VM.Base;
-using Entities = CaptoSuite.Model.Entities;
+using VMBase = ElraRia.VM;
+using Entities = ElraRia;
 
 namespace ElraRia {
     public partial class MainWindow : Window {
@@ -76,7 +75,7 @@ namespace ElraRia {
                                 // cannot launch a local file or another scheme.
                                 if(Uri.TryCreate(suiteProduct.Link, UriKind.Absolute, out var downloadUri)
                                     && (downloadUri.Scheme == Uri.UriSchemeHttps || downloadUri.Scheme == Uri.UriSchemeHttp)) {
-                                    System.Diagnostics.Process.Start(downloadUri.AbsoluteUri);
+                                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(downloadUri.AbsoluteUri) { UseShellExecute = true });
                                 }
                             })
                         };
@@ -138,11 +137,11 @@ namespace ElraRia {
         }
 
         private void UserManual_Click(object sender, RoutedEventArgs e) {
-            System.Diagnostics.Process.Start("https://www.gloves.example/download/UserManual.pdf");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.gloves.example/download/UserManual.pdf") { UseShellExecute = true });
         }
 
         private void Website_Click(object sender, RoutedEventArgs e) {
-            System.Diagnostics.Process.Start(SuiteModel.WebsiteLink);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(SuiteModel.WebsiteLink) { UseShellExecute = true });
         }
 
         private void SaveProfileButton_Click(object sender, RoutedEventArgs e) {
@@ -157,7 +156,7 @@ namespace ElraRia {
                 // File.Create truncates an existing file, so the chosen profile is fully
                 // overwritten.
                 using(var stream = System.IO.File.Create(saveFileDialog.FileName)) {
-                    new BoardsDoc(Entities.BoardSuite.Suite)
+                    new BoardXmlDocument(Entities.BoardSuite.Suite)
                         .Save(stream);
                 }
 
@@ -178,7 +177,7 @@ namespace ElraRia {
                     // Only AggregateException from loading is logged; other exceptions propagate
                     // out of this async void handler.
                     try {
-                        new BoardsDoc(Entities.BoardSuite.Suite)
+                        new BoardXmlDocument(Entities.BoardSuite.Suite)
                             .Load(stream);
                     }
                     catch(AggregateException ex) {

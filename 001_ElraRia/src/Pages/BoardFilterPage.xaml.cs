@@ -1,5 +1,3 @@
-using CaptoSuite;
-using CaptoSuite.Model.Entities;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
-using CaptoSuite;
-using SolvoMexNet;
+using SolvoMex.Net.Board;
 
 namespace ElraRia.Pages
 {

@@ -1,5 +1,4 @@
-using CaptoSuite;
-using CaptoSuite.VM.Base;
+using ElraRia.VM;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

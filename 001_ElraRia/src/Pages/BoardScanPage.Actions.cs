@@ -1,6 +1,6 @@
 using System;
-using SolvoMexNet;
-using SolvoMexNet.Base.Board;
+using SolvoMex.Net.Board;
+using SolvoMex.Base;
 
 namespace ElraRia.Pages
 {

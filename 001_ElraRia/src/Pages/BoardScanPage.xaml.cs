@@ -1,5 +1,4 @@
-using CaptoSuite;
-using SolvoMexNet;
+using SolvoMex.Net.Board;
 using System;
 using System.Windows;
 using System.Windows.Controls;

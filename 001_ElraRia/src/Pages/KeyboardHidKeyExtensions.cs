@@ -1,6 +1,6 @@
 using System.Windows.Input;
 
-using SolvoMexNet.Base.Core;
+using SolvoMex.Net.Board;
 
 namespace ElraRia.Pages
 {

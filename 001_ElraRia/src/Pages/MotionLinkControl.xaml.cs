@@ -1,6 +1,4 @@
-using SolvoMexNet.Base.Board;
-using SolvoMexNet.Base.Core;
-using SolvoMexNet.Base.Tools;
+using SolvoMex.Base;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -8,10 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using CaptoSuite.Model.Entities;
-using CaptoSuite.Model.SensorAxes;
-using CaptoSuite.Model.SensorDetectors;
-using CaptoSuite.VM.Base;
+using ElraRia.VM;
 
 namespace ElraRia.Pages
 {
@@ -20,18 +15,18 @@ namespace ElraRia.Pages
     /// </summary>
     public partial class MotionLinkControl : UserControl, INotifyPropertyChanged
     {
-        private MotionLink[] motionLinks;
+        private BoardMotionLink[] motionLinks;
         private bool isUpdating;
         private int selectedMotionLinkIndex;
         private int selectedAxisDescriptionIndex;
-        private IReadOnlyList<MotionAxis> descriptors;
+        private IReadOnlyList<MotionLinkDescriptor> descriptors;
 
         public BoardItem Board;
         public IReadOnlyList<IEnclosureProvider> EnclosureProviders;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public MotionLink[] MotionLinks
+        public BoardMotionLink[] MotionLinks
         {
             get => motionLinks;
             set
@@ -45,7 +40,7 @@ namespace ElraRia.Pages
                 }
         }
 
-        public IReadOnlyList<MotionAxis> Descriptors
+        public IReadOnlyList<MotionLinkDescriptor> Descriptors
         {
             get => descriptors;
             set
@@ -216,7 +211,7 @@ namespace ElraRia.Pages
             DetectorContainer.Visibility = Visibility.Visible;
 
             var motionLink     = motionLinks[selectedMotionLinkIndex];
-            var detector       = new MotionAxisDetector(Board, descriptors);
+            var detector       = new MotionLinkDetector(Board, descriptors.ToArray());
 
             detector.PropertyChanged += delegate (object o, PropertyChangedEventArgs args)
                 {
@@ -230,22 +225,21 @@ namespace ElraRia.Pages
                         case nameof(detector.Status):
                             switch (detector.Status)
                                     {
-                                        case SensorDetectorStatus.InProgress:
+                                        case ValueTrackerStatus.Progress:
                                         break;
-                                        case SensorDetectorStatus.InCompleted:
+                                        case ValueTrackerStatus.Ended:
                                             DetectorContainer.Visibility = Visibility.Collapsed;
 
                                             if (detector.DetectedValue != null)
                                                 {
-                                                    var motionAxis = (MotionAxis)detector.DetectedValue;
-                                                    descriptorIndex = detector.Axes.IndexOf(motionAxis);
+                                                    descriptorIndex = (int)detector.DetectedValue;
                                                     // Sets the link to the detected descriptor's axis as
                                                     // is, so the direction is not negated.
                                                     UpdateSelectedLinkForDescriptor(descriptorIndex);
                                                     UpdateUIForDescriptor(descriptorIndex);
                                                     
                                                     var message = "Successfully detected device orientation";
-                                                    MainWindow.Current.ShowMessage(message);
+                                                    MainWindow.Current.ShowMessage(message, ToastType.Confirmation);
                                                 }
                                             else
                                                 {

@@ -1,4 +1,4 @@
-using CaptoSuite.VM.Base;
+using ElraRia.VM;
 using System.Windows;
 using System.Windows.Controls;
 
