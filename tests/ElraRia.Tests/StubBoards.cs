@@ -1,0 +1,63 @@
+using SolvoMex.Net.Board;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace ElraRia.Tests
+{
+    /// <summary>
+    /// A stub board seen through a proxy that records the members called on it and can report
+    /// another firmware version.
+    /// </summary>
+    public class RecordingBoard : DispatchProxy
+    {
+        public BoardPeripheralStub Inner;
+        public string FirmwareVersion;
+        public readonly List<string> Calls = new List<string>();
+
+        public static IBoardFiberPeripheral Make(string firmwareVersion = null)
+        {
+            var proxy = Create<IBoardFiberPeripheral, RecordingBoard>();
+            var recording = (RecordingBoard)(object)proxy;
+            recording.Inner = new BoardPeripheralStub();
+            recording.FirmwareVersion = firmwareVersion;
+            return proxy;
+        }
+
+        public static RecordingBoard Of(IBoardFiberPeripheral board) => (RecordingBoard)(object)board;
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            lock (Calls)
+            {
+                Calls.Add(targetMethod.Name);
+            }
+            if (targetMethod.Name == "get_FirmwareVersion" && FirmwareVersion != null)
+            {
+                return FirmwareVersion;
+            }
+            return targetMethod.Invoke(Inner, args);
+        }
+
+        public string[] Written => Calls.Where(x => x.EndsWith("WriteAsync")).ToArray();
+    }
+
+    /// <summary>
+    /// Gives BoardSuite the library's stub boards.
+    /// </summary>
+    public class StubBoardProvider : IBoardProvider
+    {
+        public IBoardCentral GetBoardAdapter() => new BoardFactory { IsStubMode = true }.MakeBoardCentral();
+    }
+
+    public static class StubBoards
+    {
+        public static async Task<BoardItem> PairedAsync(SolvoMex.Base.BoardPosition position = SolvoMex.Base.BoardPosition.LeftGlove, string firmwareVersion = null)
+        {
+            var board = new BoardItem(position);
+            await board.PairBoardPeripheral(RecordingBoard.Make(firmwareVersion));
+            return board;
+        }
+    }
+}
