@@ -1,0 +1,205 @@
+using ElraRia.Pages;
+using ElraRia.VM;
+using SolvoMex.Base;
+using SolvoMex.Net.Board;
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace ElraRia.Tests
+{
+    public class SetupTests
+    {
+        [Fact]
+        public async Task MouseLinkEditsReachTheBoardAsChanges()
+        {
+            var board = await StubBoards.PairedAsync();
+            await board.SendPropertiesAsync();
+            var descriptors = new MouseAxisDescriptorProvider(board).Descriptors();
+
+            Assert.Equal(new[] { AxisMode.Euler, AxisMode.Twist, AxisMode.Quaternion }, descriptors.Select(x => x.Mode));
+            Assert.True(descriptors[0].RealAxis.IsOpposite(descriptors[1].RealAxis));
+            Assert.Equal(6, EnclosureFactory.MouseAxes.Enclosures.Count());
+
+            var links = board.MouseSetup.AxisMotionLinks.ToArray();
+            links[0].RealAxis = descriptors[2].RealAxis;
+            links[0].AxisMode = descriptors[2].Mode;
+            board.MouseSetup = new MouseSetup(board.MouseSetup) { AxisMotionLinks = links };
+            Assert.True(board.IsSetupChanged);
+
+            board.MouseSetup = board.Peripheral.MouseSetup;
+            Assert.False(board.IsSetupChanged);
+        }
+
+        [Fact]
+        public async Task JoystickLinkEditsReachTheBoardAsChanges()
+        {
+            var board = await StubBoards.PairedAsync();
+            var descriptors = new JoystickAxisDescriptorProvider(board).Descriptors();
+
+            Assert.Equal(new[] { "Pitch", "Yaw", "Roll" }, descriptors.Select(x => x.Title));
+            Assert.Equal(Enumerable.Range(0, 10).Select(x => (byte)x), EnclosureFactory.JoystickAxes.Enclosures.Select(x => x.Value));
+            Assert.Equal(10, EnclosureFactory.GamepadAxes.Enclosures.Count());
+
+            var links = board.JoystickSetup.AxisMotionLinks.ToArray();
+            links[7].VirtualAxis = EnclosureFactory.GamepadAxes.Enclosures.ElementAt(7).Value;
+            links[7].IsEnabled = true;
+            board.JoystickSetup = new JoystickSetup { AxisMotionLinks = links };
+
+            Assert.True(board.IsSetupChanged);
+            Assert.True(board.JoystickSetup.AxisMotionLinks[7].IsEnabled);
+        }
+
+        [Fact]
+        public void PanelTriggersConvertWithoutScalingAndKeysAreKept()
+        {
+            var panel = new Trigger { IsEnabled = true, Target = KeyTarget.Mouse, Limit = 2, MinValue = -150, MaxValue = 40, RepeatDelay = 250, Keys = null };
+
+            var trigger = GenericTriggerControlExtensions.ToKeyTrigger(panel);
+
+            Assert.Equal((-150f, 40f, 0.25), (trigger.MinValue, trigger.MaxValue, trigger.RepeatDelay));
+            Assert.Equal(new short[6], trigger.Keys);
+            trigger.Keys = new short[] { 44, 0, 0, 0, 0, 0 };
+            var back = GenericTriggerControlExtensions.ToTrigger(trigger);
+            Assert.Equal((-150L, 40L, 250.0, (byte)2), (back.MinValue, back.MaxValue, back.RepeatDelay, back.Limit));
+            Assert.Equal(trigger.Keys, back.Keys);
+            Assert.NotSame(trigger.Keys, back.Keys);
+        }
+
+        [Fact]
+        public async Task FingerStatesFollowTheSensorsStreamWithinTheCalibratedRange()
+        {
+            var board = await StubBoards.PairedAsync();
+            var sensors = board.FingerSetup.Sensors.ToArray();
+            sensors[0].Info.MinValue = 100f;
+            sensors[0].Info.MaxValue = 1900f;
+            board.FingerSetup = new FingerSetup { Sensors = sensors };
+            var model = new FingerSetupModel(board);
+            var received = new TaskCompletionSource<FingerSensorState[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+            model.PropertyChanged += (s, e) => received.TrySetResult(model.States);
+
+            await board.RequestStreamAsync(BoardStreamType.Sensors);
+            var states = await received.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            await board.ReleaseStreamAsync(BoardStreamType.Sensors);
+
+            Assert.Equal(10, states.Length);
+            Assert.Equal(Math.Clamp((states[0].Force - 100f) / 1800f, 0f, 1f), states[0].Value, 3);
+            Assert.True(states[1].Force > 0f);
+            Assert.Equal(0f, states[1].Value);
+        }
+
+        private static Task<T> Ended<T>(T detector, Func<T, bool> ended) where T : INotifyPropertyChanged
+        {
+            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            detector.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "Status" && ended(detector))
+                {
+                    done.TrySetResult(detector);
+                }
+            };
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        }
+
+        [Fact]
+        public async Task SensorPassDetectsEachSlotsRangeAndCalibratesAllFingers()
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var board = await StubBoards.PairedAsync();
+            var detector = new SensorValueDetector(board, 600);
+            var ended = Ended(detector, x => x.Status != SensorValueDetectorStatus.Detection);
+
+            detector.Start();
+            await ended;
+
+            Assert.Equal(SensorValueDetectorStatus.Detected, detector.Status);
+            Assert.All(Enumerable.Range(0, 10), i => Assert.True(detector.DetectedMinValue[i] < detector.DetectedMaxValue[i]));
+
+            var model = new FingerSetupModel(board);
+            Assert.Equal(10, model.ApplyCalibration(detector));
+            Assert.All(model.Setup.Sensors, x => Assert.True(x.Info.IsCalibrated));
+            Assert.Equal(detector.DetectedMaxValue[9], model.Setup.Sensors[9].Info.MaxValue);
+            Assert.False(board.FingerSetup.Sensors[9].Info.IsCalibrated);
+        }
+
+        [Fact]
+        public async Task SensorPassWithoutSamplesEndsIdle()
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var board = await StubBoards.PairedAsync();
+            await board.Peripheral.StopAsync();
+            var detector = new SensorValueDetector(board, 200);
+            var ended = Ended(detector, x => x.Status != SensorValueDetectorStatus.Detection);
+
+            detector.Start();
+            await ended;
+
+            Assert.Equal(SensorValueDetectorStatus.Iddle, detector.Status);
+            Assert.Equal(0, new FingerSetupModel(board).ApplyCalibration(detector));
+        }
+
+        [Fact]
+        public async Task InputAxisTriggerOfTheSelectedAxisIsCommittedToTheBoard()
+        {
+            var board = await StubBoards.PairedAsync();
+            var model = new InputAxisSetupModel(board);
+            var trigger = new KeyTrigger { IsEnabled = true, Target = KeyTarget.Keyboard, MinValue = 20f, MaxValue = 90f, Keys = new short[] { 26, 0, 0, 0, 0, 0 } };
+
+            model.SelectedAxisIndex = 1;
+            model.KeyTrigger = trigger;
+            Assert.False(board.IsSetupChanged);
+            model.Commit();
+
+            var link = board.InputAxisSetup.TriggerLinks[1];
+            Assert.Equal(trigger, link.PrimaryTrigger);
+            Assert.True(link.IsEnabled);
+            Assert.Equal(model.Axes[1].RealAxis, link.RealAxis);
+            Assert.False(board.InputAxisSetup.TriggerLinks[0].IsEnabled);
+            Assert.True(board.IsSetupChanged);
+        }
+    }
+
+    public class MotionDetectionTests
+    {
+        [Fact]
+        public async Task TheAxisMovedMostIsDetected()
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var board = await StubBoards.PairedAsync();
+            var detector = new MotionLinkDetector(board, new JoystickAxisDescriptorProvider(board).Descriptors());
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            detector.PropertyChanged += (s, e) => { if (detector.Status == ValueTrackerStatus.Ended) done.TrySetResult(true); };
+
+            detector.Start();
+            await done.Task.WaitAsync(TimeSpan.FromSeconds(20));
+
+            // The stub board swings about its vertical axis: the yaw descriptor.
+            Assert.Equal(1, detector.DetectedValue);
+        }
+    }
+
+    public class AccelerationDetectionTests
+    {
+        [Fact]
+        public async Task StrongestAccelerationTowardsTheExpectedDirectionIsDetected()
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var board = await StubBoards.PairedAsync();
+            var descriptor = new AccelerationDescriptorProvider(board).Descriptors()[1];
+            var detector = new AxisAccelerationDetector(board) { ExpectedDirection = descriptor.RealAxis };
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            detector.PropertyChanged += (s, e) => { if (detector.Status == AxisAccelerationDetectorStatus.Ended) done.TrySetResult(true); };
+
+            detector.Start();
+            await done.Task.WaitAsync(TimeSpan.FromSeconds(20));
+
+            // The stub board's acceleration is (0.3 sin t, 0, 0.1 cos t): along +X it peaks near 0.3 g.
+            var detected = detector.DetectedAcceleration.Value;
+            Assert.InRange(descriptor.ProjectValue(detected), 0.2f, 0.32f);
+            Assert.True(detected.X > 0f);
+        }
+    }
+}
