@@ -191,19 +191,19 @@ namespace ElraRia.Tests
         }
 
         [Fact]
-        public void ToastWithADelayIsHiddenAfterItAndOneWithoutStays()
+        public async Task ToastWithADelayIsHiddenAfterItAndOneWithoutStays()
         {
             var toasts = new ToastModel();
             var first = new Toast { Title = "first" };
 
             toasts.Show(first, TimeSpan.FromMilliseconds(50));
             Assert.Same(first, toasts.Toast);
-            Task.Delay(400).Wait();
+            await Task.Delay(400);
             Assert.False(toasts.IsShown);
 
             var kept = new Toast { Title = "kept", Buttons = ToastButton.MakeQuestion("Download", () => { }) };
             toasts.Show(kept, TimeSpan.Zero);
-            Task.Delay(200).Wait();
+            await Task.Delay(200);
             Assert.Same(kept, toasts.Toast);
 
             toasts.PressCommand.Execute(kept.Buttons[1]);
@@ -211,14 +211,14 @@ namespace ElraRia.Tests
         }
 
         [Fact]
-        public void ANewerToastKeepsItsOwnTime()
+        public async Task ANewerToastKeepsItsOwnTime()
         {
             var toasts = new ToastModel();
             var newer = new Toast();
 
             toasts.Show(new Toast(), TimeSpan.FromMilliseconds(50));
             toasts.Show(newer, TimeSpan.Zero);
-            Task.Delay(300).Wait();
+            await Task.Delay(300);
 
             Assert.Same(newer, toasts.Toast);
         }

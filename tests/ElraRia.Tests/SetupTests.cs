@@ -109,14 +109,21 @@ namespace ElraRia.Tests
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var board = await StubBoards.PairedAsync();
-            var detector = new SensorValueDetector(board, 600);
+            await board.Peripheral.StopAsync();
+            var detector = new SensorValueDetector(board, 300);
             var ended = Ended(detector, x => x.Status != SensorValueDetectorStatus.Detection);
 
             detector.Start();
+            foreach (var force in new[] { 500f, 1500f, 900f })
+            {
+                RecordingBoard.Of(board.Peripheral).Emit(new BoardFloatSequenceEventArgs(BoardStreamType.Sensors,
+                    Enumerable.Range(0, 10).Select(i => force + i).ToArray()));
+            }
             await ended;
 
             Assert.Equal(SensorValueDetectorStatus.Detected, detector.Status);
-            Assert.All(Enumerable.Range(0, 10), i => Assert.True(detector.DetectedMinValue[i] < detector.DetectedMaxValue[i]));
+            Assert.Equal(Enumerable.Range(0, 10).Select(i => 500f + i), detector.DetectedMinValue);
+            Assert.Equal(Enumerable.Range(0, 10).Select(i => 1500f + i), detector.DetectedMaxValue);
 
             var model = new FingerSetupModel(board);
             Assert.Equal(10, model.ApplyCalibration(detector));

@@ -7,14 +7,17 @@ using System.Threading.Tasks;
 namespace ElraRia.Tests
 {
     /// <summary>
-    /// A stub board seen through a proxy that records the members called on it and can report
-    /// another firmware version.
+    /// A stub board seen through a proxy that records the members called on it, can report
+    /// another firmware version, and lets a test stream samples of its own.
     /// </summary>
     public class RecordingBoard : DispatchProxy
     {
         public BoardPeripheralStub Inner;
         public string FirmwareVersion;
         public readonly List<string> Calls = new List<string>();
+        private SolvoMex.Base.BoardStreamEventHandler listeners;
+
+        public void Emit(SolvoMex.Base.BoardStreamEventArgs sample) => listeners?.Invoke(this, sample);
 
         public static IBoardFiberPeripheral Make(string firmwareVersion = null)
         {
@@ -32,6 +35,14 @@ namespace ElraRia.Tests
             lock (Calls)
             {
                 Calls.Add(targetMethod.Name);
+            }
+            if (targetMethod.Name == "add_StreamReceived")
+            {
+                listeners += (SolvoMex.Base.BoardStreamEventHandler)args[0];
+            }
+            if (targetMethod.Name == "remove_StreamReceived")
+            {
+                listeners -= (SolvoMex.Base.BoardStreamEventHandler)args[0];
             }
             if (targetMethod.Name == "get_FirmwareVersion" && FirmwareVersion != null)
             {
