@@ -72,8 +72,6 @@ namespace ElraRia.VM
         private static Logger logger = LogManager.GetCurrentClassLogger();
         private readonly BoardItem board;
 
-        public T Icon { get; set; }
-
         public ICommand UploadCommand { get; }
 
         public event EventHandler<BoardUploadedEventArgs> Uploaded;
