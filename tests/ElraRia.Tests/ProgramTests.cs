@@ -196,9 +196,12 @@ namespace ElraRia.Tests
             var toasts = new ToastModel();
             var first = new Toast { Title = "first" };
 
+            var hidden = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            toasts.PropertyChanged += (s, e) => { if (!toasts.IsShown) hidden.TrySetResult(true); };
+
             toasts.Show(first, TimeSpan.FromMilliseconds(50));
             Assert.Same(first, toasts.Toast);
-            await Task.Delay(400);
+            await hidden.Task.WaitAsync(TimeSpan.FromSeconds(30));
             Assert.False(toasts.IsShown);
 
             var kept = new Toast { Title = "kept", Buttons = ToastButton.MakeQuestion("Download", () => { }) };

@@ -198,15 +198,27 @@ namespace ElraRia.Tests
             var descriptor = new AccelerationDescriptorProvider(board).Descriptors()[1];
             var detector = new AxisAccelerationDetector(board) { ExpectedDirection = descriptor.RealAxis };
             var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            detector.PropertyChanged += (s, e) => { if (detector.Status == AxisAccelerationDetectorStatus.Ended) done.TrySetResult(true); };
+            var emitted = 0;
+            detector.PropertyChanged += (s, e) =>
+            {
+                // Once the detector listens, the test streams samples stronger than the stub's (at most 0.3 g).
+                if (detector.Progress > 0 && Interlocked.Exchange(ref emitted, 1) == 0)
+                {
+                    var recording = RecordingBoard.Of(board.Peripheral);
+                    recording.Emit(new BoardFloatVectorEventArgs(BoardStreamType.LinearAcceleration, new Vector3f(-0.9f, 0f, 0f)));
+                    recording.Emit(new BoardFloatVectorEventArgs(BoardStreamType.LinearAcceleration, new Vector3f(0.6f, 0f, 0f)));
+                    recording.Emit(new BoardFloatVectorEventArgs(BoardStreamType.LinearAcceleration, new Vector3f(0.5f, 0.5f, 0f)));
+                }
+                if (detector.Status == AxisAccelerationDetectorStatus.Ended) done.TrySetResult(true);
+            };
 
             detector.Start();
             await done.Task.WaitAsync(TimeSpan.FromSeconds(20));
 
-            // The stub board's acceleration is (0.3 sin t, 0, 0.1 cos t): along +X it peaks near 0.3 g.
+            // A sample pointing away counts as zero, and an oblique one only by its share along the axis.
             var detected = detector.DetectedAcceleration.Value;
-            Assert.InRange(descriptor.ProjectValue(detected), 0.2f, 0.32f);
-            Assert.True(detected.X > 0f);
+            Assert.Equal(0.6f, descriptor.ProjectValue(detected), 3);
+            Assert.Equal(0f, detected.Y);
         }
     }
 }
