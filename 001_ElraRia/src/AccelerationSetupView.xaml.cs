@@ -61,10 +61,6 @@ namespace ElraRia
 			this.AxisComboBox.ItemsSource = this.descriptors.Select(x => x.Title).ToArray();
 			this.AxisComboBox.SelectedIndex = 0;
 			this.UpdateWarningUI(Warning.Success);
-
-			this.board.DataRequested += sender => {
-				board.AccelerationSetup = setup;
-			};
 		}
 
 
@@ -72,6 +68,7 @@ namespace ElraRia
 		// MARK: Methods
 		public async void ContentAppeared()
 		{
+			this.board.DataRequested += this.Board_DataRequested;
 			try
 			{
 				await this.board.RequestStreamAsync(BoardStreamType.Acceleration);
@@ -92,6 +89,7 @@ namespace ElraRia
 				// The handler is detached before the stream is released so no late samples reach
 				// the page.
 				this.board.Stream -= this.BoardPeripheral_BoardStream;
+				this.board.DataRequested -= this.Board_DataRequested;
 				await this.board.ReleaseStreamAsync(BoardStreamType.Acceleration);
 
 				this.board.AccelerationSetup = this.setup;
@@ -291,6 +289,11 @@ namespace ElraRia
 				var args = e as BoardFloatVectorEventArgs;
 				this.UpdateAxisLiveValueUI(args.Value);
 			});
+		}
+
+		private void Board_DataRequested(BoardItem sender)
+		{
+			this.board.AccelerationSetup = this.setup;
 		}
 
 		private void TriggerPanel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

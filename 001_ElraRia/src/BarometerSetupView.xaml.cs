@@ -44,10 +44,6 @@ namespace ElraRia
 			// Five fixed entries map one-to-one onto the indexes of setup.Triggers.
 			this.TriggerComboBox.ItemsSource = new[] { "Trigger 1", "Trigger 2", "Trigger 3", "Trigger 4", "Trigger 5" };
 			this.TriggerComboBox.SelectedIndex = 0;
-
-			this.board.DataRequested += sender => {
-				board.BarometerSetup = setup;
-			};
 		}
 
 
@@ -55,6 +51,7 @@ namespace ElraRia
 		// MARK: Methods
 		public async void ContentAppeared()
 		{
+			this.board.DataRequested += this.Board_DataRequested;
 			await this.board.RequestStreamAsync(BoardStreamType.Barometer);
 			this.board.Stream += this.BoardPeripheral_BoardStream;
 		}
@@ -62,6 +59,7 @@ namespace ElraRia
 		public async void ContentDisappeared()
 		{
 			this.board.Stream -= this.BoardPeripheral_BoardStream;
+			this.board.DataRequested -= this.Board_DataRequested;
 			await this.board.ReleaseStreamAsync(BoardStreamType.Barometer);
 
 			this.board.BarometerSetup = setup;
@@ -127,6 +125,11 @@ namespace ElraRia
 				var args = e as BoardFloatValueEventArgs;
 				this.UpdateAxisLiveValueUI(args.Value);
 			});
+		}
+
+		private void Board_DataRequested(BoardItem sender)
+		{
+			this.board.BarometerSetup = setup;
 		}
 
 		private void TriggerPanel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

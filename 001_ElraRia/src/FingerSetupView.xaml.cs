@@ -79,12 +79,11 @@ namespace ElraRia
 
             TriggerPanel.ConfigureForFingerTrigger();
             TriggerPanel.PropertyChanged += TriggerPanel_PropertyChanged;
-            // This lambda is never removed, so the board keeps referring to this page and its
-            // setup after the page is closed.
-            this.board.DataRequested += (sender) =>
-            {
-                board.FingerSetup = setup;
-            };
+        }
+
+        void Board_DataRequested(BoardItem sender)
+        {
+            board.FingerSetup = setup;
         }
 
         void TriggerPanel_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -101,6 +100,7 @@ namespace ElraRia
         /// </summary>
         public async void ContentAppeared()
         {
+            board.DataRequested += Board_DataRequested;
             SensorComboBox.ItemsSource = sensorDescriptors;
             SensorComboBox.SelectedIndex = 0;
 
@@ -119,6 +119,7 @@ namespace ElraRia
 
         public async void ContentDisappeared()
         {
+            board.DataRequested -= Board_DataRequested;
             try
             {
                 var sensorValues = BoardStreamType.Sensors;

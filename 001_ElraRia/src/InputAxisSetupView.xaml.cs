@@ -75,6 +75,7 @@ namespace ElraRia
 			UpdateAxisLiveValueUI();
 
 			TriggerPanel.ConfigureForInputAxisTrigger();
+			UpdateTriggerUI();
 			TriggerPanel.PropertyChanged += TriggerPanel_PropertyChanged;
 
 			// Hide the warning panel until a stream request actually fails.

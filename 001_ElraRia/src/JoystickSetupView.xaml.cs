@@ -39,13 +39,13 @@ namespace ElraRia
             // Set the links after subscribing; assigning them may raise PropertyChanged, which
             // writes them back into the setup.
             MotionLinkPanel.MotionLinks = setup.AxisMotionLinks.ToArray();
+        }
 
+        private void Board_DataRequested(BoardItem sender)
+        {
             // When the board asks for data, hand it the edited setup even if the page is still
             // open.
-            this.board.DataRequested += delegate
-            {
-                this.board.JoystickSetup = this.setup;
-            };
+            board.JoystickSetup = setup;
         }
 
         private void ReadDescriptor()
@@ -61,11 +61,13 @@ namespace ElraRia
         public void ContentAppeared()
         {
             MotionLinkPanel.ContentAppeared();
+            board.DataRequested += Board_DataRequested;
         }
 
         public void ContentDisappeared()
         {
             MotionLinkPanel.ContentDisappeared();
+            board.DataRequested -= Board_DataRequested;
 
             // Save the edits to the board when the page is left.
             board.JoystickSetup = setup;

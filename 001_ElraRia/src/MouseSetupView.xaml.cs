@@ -31,11 +31,11 @@ namespace ElraRia
             MotionLinkPanel.EnclosureProviders = new IEnclosureProvider[] { EnclosureFactory.MouseAxes };
             MotionLinkPanel.PropertyChanged += MotionLink_PropertyChanged;
             MotionLinkPanel.MotionLinks = setup.AxisMotionLinks.ToArray();
+        }
 
-            this.board.DataRequested += delegate
-            {
-                this.board.MouseSetup = this.setup;
-            };
+        private void Board_DataRequested(BoardItem sender)
+        {
+            board.MouseSetup = setup;
         }
 
         private void MotionLink_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -46,11 +46,13 @@ namespace ElraRia
         public void ContentAppeared()
         {
             MotionLinkPanel.ContentAppeared();
+            board.DataRequested += Board_DataRequested;
         }
 
         public void ContentDisappeared()
         {
             MotionLinkPanel.ContentDisappeared();
+            board.DataRequested -= Board_DataRequested;
             board.MouseSetup = setup;
         }
     }

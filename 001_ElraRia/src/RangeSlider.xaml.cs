@@ -60,8 +60,11 @@ namespace ElraRia
             {
                 return;
             }
-            rangeStartSelected = (long)Math.Min(StartSlider.Value, StopSlider.Value);
-            rangeStopSelected = (long)Math.Max(StartSlider.Value, StopSlider.Value);
+            // The edge that the mode does not let the user move keeps its value.
+            long start = mode == RangeMode.Right ? rangeStartSelected : (long)StartSlider.Value;
+            long stop = mode == RangeMode.Left ? rangeStopSelected : (long)StopSlider.Value;
+            rangeStartSelected = Math.Min(start, stop);
+            rangeStopSelected = Math.Max(start, stop);
             RangeSelectionChanged?.Invoke(this, new RangeSelectionChangedEventArgs(rangeStartSelected, rangeStopSelected));
         }
     }

@@ -121,6 +121,11 @@ namespace SolvoMex.Base
             Name = name;
             Enclosures = axes.Select((axis, index) => new Enclosure(axis, (byte)index)).ToArray();
          }
+
+         public override string ToString()
+         {
+            return Name;
+         }
       }
 
       public static IEnclosureProvider MouseAxes { get; } =

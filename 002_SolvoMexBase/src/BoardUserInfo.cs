@@ -27,18 +27,15 @@ namespace SolvoMex.Base
    public static class BoardPositionExtensions
    {
       /// <summary>
-      /// The user info a board at this position starts with: a glove's ten slots hold the finger
-      /// sensors in order, a sensor board's none.
+      /// The user info a board at this position starts with: its ten slots hold the finger sensors
+      /// in order, whatever the position (every position runs the same board).
       /// </summary>
       public static IBoardUserInfo PreferredUserInfo(this BoardPosition position)
       {
          var indexesToTags = new Dictionary<int, int>();
-         if (position == BoardPosition.LeftGlove || position == BoardPosition.RightGlove)
+         for (int i = 0; i < ExternalSensorAssembly.PossibleSensors.Count; i++)
          {
-            for (int i = 0; i < ExternalSensorAssembly.PossibleSensors.Count; i++)
-            {
-               indexesToTags[i] = ExternalSensorAssembly.PossibleSensors[i].Tag;
-            }
+            indexesToTags[i] = ExternalSensorAssembly.PossibleSensors[i].Tag;
          }
          return new BoardUserInfo(position, BoardOrientation.Horizontal, new ExternalSensorAssembly(indexesToTags));
       }

@@ -27,7 +27,7 @@ namespace ElraRia.Tests
             Assert.Equal(9, copy.SensorAssembly.FindIndex(ExternalSensorAssembly.PossibleSensors[2]));
             Assert.Same(ExternalSensorAssembly.PossibleSensors[2], copy.SensorAssembly.TryFindSensor(9));
             Assert.False(copy.Equals(original));
-            Assert.Empty(BoardPosition.LeftSensor.PreferredUserInfo().SensorAssembly.Sensors);
+            Assert.Equal(ExternalSensorAssembly.PossibleSensors, BoardPosition.LeftSensor.PreferredUserInfo().SensorAssembly.Sensors);
         }
 
         [Fact]

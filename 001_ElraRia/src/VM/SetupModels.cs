@@ -154,7 +154,6 @@ namespace ElraRia.VM
                 links[selectedAxisIndex].IsEnabled = value.IsEnabled;
                 links[selectedAxisIndex].RealAxis = SelectedAxis.RealAxis;
                 Setup.TriggerLinks = links;
-                NotifyPropertyChanged(nameof(KeyTrigger));
             }
         }
 
