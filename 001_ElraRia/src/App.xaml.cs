@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using SolvoMex.Base;
 using SolvoMex.Net.Board;
 using SolvoMex.Net.Dongle;
 
@@ -29,7 +28,7 @@ namespace ElraRia
 
 		public IBoardCentral GetBoardAdapter()
 		{
-			// A new central on every call.
+			// The adapter is looked up anew on every call.
 			var factory = new BoardFactory();
 			return factory.MakeBoardCentral();
 		}

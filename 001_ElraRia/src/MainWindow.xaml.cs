@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using NLog;
 
 using SolvoMex.Base;
-using SolvoMex.Net.Board;
 
 using VMBase = ElraRia.VM;
 using Entities = ElraRia;

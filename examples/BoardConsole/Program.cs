@@ -2,18 +2,22 @@ using SolvoMex.Base;
 using SolvoMex.Net.Board;
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace BoardConsole
 {
     /// <summary>
-    /// The SDK's example: discovers boards (the stub boards with --stub), starts the first, reads
-    /// and writes a few registers and commits.
+    /// The SDK's example: discovers boards (the stub boards with --stub), starts the first, waits
+    /// until it is connected, reads and writes a few registers and commits.
     /// </summary>
     public static class Program
     {
         public static async Task<int> Main(string[] args)
         {
+            // A board posts its timed battery and temperature reads to the context it is made
+            // on; a console has none of its own.
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var factory = new BoardFactory { IsStubMode = args.Contains("--stub") };
             IBoardCentral central = factory.MakeBoardCentral();
             await central.DiscoverPeripherals();
@@ -24,7 +28,22 @@ namespace BoardConsole
             {
                 return 1;
             }
+            // A board is connected once its status says so, which may come after StartAsync.
+            var connected = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            board.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(board.Status) && board.Status == BoardStatus.Connected)
+                {
+                    connected.TrySetResult(true);
+                }
+            };
             await board.StartAsync();
+            if (board.Status != BoardStatus.Connected && await Task.WhenAny(connected.Task, Task.Delay(TimeSpan.FromSeconds(30))) != connected.Task)
+            {
+                Console.WriteLine($"{board.Name} ({board.Id}) did not connect: {board.Status}");
+                await board.StopAsync();
+                return 2;
+            }
             Console.WriteLine($"{board.Name} ({board.Id}): {board.Status}");
 
             await board.FirmwareVersionReadAsync();

@@ -1,5 +1,4 @@
-// Stand-in for the InputSimulator package (namespace WindowsInput), which no registry here
-// serves: only the member the program calls, doing the real move through user32 SendInput.
+// Stand-in for the InputSimulator package, namespace WindowsInput.
 using System.Runtime.InteropServices;
 
 namespace WindowsInput

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using Xunit;
@@ -190,40 +191,46 @@ namespace ElraRia.Tests
             Assert.Equal(BoardEmulationState.Stopped, suite.EmulationState);
         }
 
-        [Fact]
-        public async Task ToastWithADelayIsHiddenAfterItAndOneWithoutStays()
+        /// <summary>
+        /// Tells when the async void calls made on it (ToastModel.Show) have run to their end.
+        /// </summary>
+        private class EndedCallsContext : SynchronizationContext
         {
+            private readonly SemaphoreSlim ended = new SemaphoreSlim(0);
+
+            public override void OperationCompleted() => ended.Release();
+
+            public void WaitEnded(int calls)
+            {
+                for (int i = 0; i < calls; i++)
+                {
+                    Assert.True(ended.Wait(TimeSpan.FromSeconds(30)));
+                }
+            }
+        }
+
+        [Fact]
+        public void ToastWithADelayIsHiddenAfterItAndANewerOneKeepsItsOwnTime()
+        {
+            var calls = new EndedCallsContext();
+            SynchronizationContext.SetSynchronizationContext(calls);
             var toasts = new ToastModel();
             var first = new Toast { Title = "first" };
 
-            var hidden = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            toasts.PropertyChanged += (s, e) => { if (!toasts.IsShown) hidden.TrySetResult(true); };
-
             toasts.Show(first, TimeSpan.FromMilliseconds(50));
             Assert.Same(first, toasts.Toast);
-            await hidden.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            calls.WaitEnded(1);
             Assert.False(toasts.IsShown);
 
+            // The older toast's delay ends while the newer one, shown without a delay, stays.
             var kept = new Toast { Title = "kept", Buttons = ToastButton.MakeQuestion("Download", () => { }) };
+            toasts.Show(new Toast { Title = "older" }, TimeSpan.FromMilliseconds(50));
             toasts.Show(kept, TimeSpan.Zero);
-            await Task.Delay(200);
+            calls.WaitEnded(2);
             Assert.Same(kept, toasts.Toast);
 
             toasts.PressCommand.Execute(kept.Buttons[1]);
             Assert.False(toasts.IsShown);
-        }
-
-        [Fact]
-        public async Task ANewerToastKeepsItsOwnTime()
-        {
-            var toasts = new ToastModel();
-            var newer = new Toast();
-
-            toasts.Show(new Toast(), TimeSpan.FromMilliseconds(50));
-            toasts.Show(newer, TimeSpan.Zero);
-            await Task.Delay(300);
-
-            Assert.Same(newer, toasts.Toast);
         }
     }
 

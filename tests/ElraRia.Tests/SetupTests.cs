@@ -73,6 +73,7 @@ namespace ElraRia.Tests
         public async Task FingerStatesFollowTheSensorsStreamWithinTheCalibratedRange()
         {
             var board = await StubBoards.PairedAsync();
+            await board.Peripheral.StopAsync();
             var sensors = board.FingerSetup.Sensors.ToArray();
             sensors[0].Info.MinValue = 100f;
             sensors[0].Info.MaxValue = 1900f;
@@ -81,13 +82,13 @@ namespace ElraRia.Tests
             var received = new TaskCompletionSource<FingerSensorState[]>(TaskCreationOptions.RunContinuationsAsynchronously);
             model.PropertyChanged += (s, e) => received.TrySetResult(model.States);
 
-            await board.RequestStreamAsync(BoardStreamType.Sensors);
+            RecordingBoard.Of(board.Peripheral).Emit(new BoardFloatSequenceEventArgs(BoardStreamType.Sensors,
+                Enumerable.Range(0, 10).Select(i => 550f + i).ToArray()));
             var states = await received.Task.WaitAsync(TimeSpan.FromSeconds(5));
-            await board.ReleaseStreamAsync(BoardStreamType.Sensors);
 
             Assert.Equal(10, states.Length);
-            Assert.Equal(Math.Clamp((states[0].Force - 100f) / 1800f, 0f, 1f), states[0].Value, 3);
-            Assert.True(states[1].Force > 0f);
+            Assert.Equal(0.25f, states[0].Value, 3);
+            Assert.Equal(551f, states[1].Force);
             Assert.Equal(0f, states[1].Value);
         }
 
@@ -154,9 +155,14 @@ namespace ElraRia.Tests
             var board = await StubBoards.PairedAsync();
             var model = new InputAxisSetupModel(board);
             var trigger = new KeyTrigger { IsEnabled = true, Target = KeyTarget.Keyboard, MinValue = 20f, MaxValue = 90f, Keys = new short[] { 26, 0, 0, 0, 0, 0 } };
+            var triggerChanges = 0;
+            model.PropertyChanged += (s, e) => triggerChanges += e.PropertyName == nameof(InputAxisSetupModel.KeyTrigger) ? 1 : 0;
 
             model.SelectedAxisIndex = 1;
             model.KeyTrigger = trigger;
+            // Only the axis change raises it: the page sets the trigger from the very panel that
+            // listens for it.
+            Assert.Equal(1, triggerChanges);
             Assert.False(board.IsSetupChanged);
             model.Commit();
 
@@ -171,20 +177,51 @@ namespace ElraRia.Tests
 
     public class MotionDetectionTests
     {
+        private static Task Ended(MotionLinkDetector detector, Action listening)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var started = 0;
+            detector.PropertyChanged += (s, e) =>
+            {
+                if (detector.Progress > 0 && Interlocked.Exchange(ref started, 1) == 0)
+                {
+                    listening();
+                }
+                if (detector.Status == ValueTrackerStatus.Ended) done.TrySetResult(true);
+            };
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        }
+
         [Fact]
-        public async Task TheAxisMovedMostIsDetected()
+        public async Task TheAxisMovedMostIsDetectedAndNoMotionDetectsNone()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            var board = await StubBoards.PairedAsync();
-            var detector = new MotionLinkDetector(board, new JoystickAxisDescriptorProvider(board).Descriptors());
-            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-            detector.PropertyChanged += (s, e) => { if (detector.Status == ValueTrackerStatus.Ended) done.TrySetResult(true); };
+            var moved = await StubBoards.PairedAsync();
+            var still = await StubBoards.PairedAsync();
+            // Stopped stub boards stream nothing of their own: the samples are the test's.
+            await moved.Peripheral.StopAsync();
+            await still.Peripheral.StopAsync();
+            var detector = new MotionLinkDetector(moved, new JoystickAxisDescriptorProvider(moved).Descriptors());
+            var idle = new MotionLinkDetector(still, new JoystickAxisDescriptorProvider(still).Descriptors());
 
+            // Once the detector listens, the board turns to and fro mostly about its roll axis, a
+            // little about its pitch axis.
+            var turned = Ended(detector, () =>
+            {
+                foreach (var angle in new[] { 0f, 0.4f, 0.8f, 0.4f, 0f })
+                {
+                    var axis = new Vector3f(0.3f, 0f, 1f).Normalized() * (float)Math.Sin(angle / 2);
+                    RecordingBoard.Of(moved.Peripheral).Emit(new BoardQuaternionEventArgs(BoardStreamType.Quaternion,
+                        new Quaternionf(axis.X, axis.Y, axis.Z, (float)Math.Cos(angle / 2))));
+                }
+            });
+            var stayed = Ended(idle, () => { });
             detector.Start();
-            await done.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            idle.Start();
+            await Task.WhenAll(turned, stayed);
 
-            // The stub board swings about its vertical axis: the yaw descriptor.
-            Assert.Equal(1, detector.DetectedValue);
+            Assert.Equal(2, detector.DetectedValue);
+            Assert.Null(idle.DetectedValue);
         }
     }
 
@@ -195,13 +232,14 @@ namespace ElraRia.Tests
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var board = await StubBoards.PairedAsync();
+            await board.Peripheral.StopAsync();
             var descriptor = new AccelerationDescriptorProvider(board).Descriptors()[1];
             var detector = new AxisAccelerationDetector(board) { ExpectedDirection = descriptor.RealAxis };
             var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var emitted = 0;
             detector.PropertyChanged += (s, e) =>
             {
-                // Once the detector listens, the test streams samples stronger than the stub's (at most 0.3 g).
+                // Once the detector listens, the test streams its own samples (the stopped stub streams none).
                 if (detector.Progress > 0 && Interlocked.Exchange(ref emitted, 1) == 0)
                 {
                     var recording = RecordingBoard.Of(board.Peripheral);

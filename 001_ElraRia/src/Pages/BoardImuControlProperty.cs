@@ -1,5 +1,3 @@
-using SolvoMex.Net.Board;
-
 namespace ElraRia.Pages
 {
     public static class BoardImuControlProperty

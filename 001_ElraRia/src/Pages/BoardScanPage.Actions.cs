@@ -1,6 +1,4 @@
 using System;
-using SolvoMex.Net.Board;
-using SolvoMex.Base;
 
 namespace ElraRia.Pages
 {

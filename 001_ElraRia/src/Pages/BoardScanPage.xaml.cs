@@ -1,4 +1,3 @@
-using SolvoMex.Net.Board;
 using System;
 using System.Windows;
 using System.Windows.Controls;

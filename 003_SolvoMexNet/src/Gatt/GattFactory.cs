@@ -96,7 +96,7 @@ namespace SolvoMex.Net.Gatt {
 
 		private async Task UpdateStatusAsync() {
 			try {
-				var container = await PnpObject.CreateFromIdAsync(PnpObjectType.DeviceContainer, Id, new[] { "System.Devices.Connected" });
+				var container = await PnpObject.CreateFromIdAsync(PnpObjectType.DeviceContainer, "{" + Id + "}", new[] { "System.Devices.Connected" });
 				SetStatus(container.IsConnected() ? PeripheralStatus.Connected : PeripheralStatus.Disconnected);
 			} catch (Exception e) {
 				logger.Error("Unable to read connection of " + Name + ": " + e.Message);
