@@ -59,8 +59,8 @@ namespace ElraRia
         }
 
         /// <summary>
-        /// Callers cannot await this. Completion is signalled only by Status becoming Ended, and
-        /// any exception is caught and written to the console.
+        /// Callers cannot await this. Completion is signalled only by Status becoming Ended, also
+        /// after an exception, which is caught and written to the console.
         /// </summary>
         public async void Start()
         {
@@ -68,73 +68,85 @@ namespace ElraRia
             {
                 Status = AxisAccelerationDetectorStatus.Progress;
                 Progress = 0;
+                DetectedAcceleration = null;
 
                 NotifyPropertyChanged("Status");
                 NotifyPropertyChanged("Progress");
 
-                if (Method == AxisAccelerationDetectorMethod.Subscription)
+                try
                 {
-                    // The stream slot is requested before the handler is attached, so samples are
-                    // only expected once the timeslots have been rewritten.
-                    await Board.RequestStreamAsync(BoardStreamType.LinearAcceleration);
-                    Board.Peripheral.StreamReceived += OnBoardStream;
-                }
-
-                // The timing loop runs on the thread pool so that Thread.Sleep never blocks the
-                // context thread that receives the posted updates.
-                await Task.Run(() =>
-                {
-                    int startTime = (int)(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
-                    int endTime = startTime + measureTime;
-                    int currentTime = startTime;
-
-                    // Ahora calculamos las aceleraciones
-                    while (currentTime < endTime)
+                    if (Method == AxisAccelerationDetectorMethod.Subscription)
                     {
-                        // The last sleep is shortened so the loop stops near the window's end. For
-                        // example, 40 ms remaining sleeps 40 ms, not 64.
-                        Thread.Sleep(Math.Min(endTime - currentTime, tickTime));
-
-                        if (Method == AxisAccelerationDetectorMethod.Reading)
-                        {
-                            ReadAcceleration();
-                        }
-
-                        currentTime = (int)(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
-
-                        // The posted callback may run after the loop has moved on. Progress is
-                        // clamped to 1 because the final tick can pass endTime.
-                        runContext.Post((object obj) => {
-                            // Example: 2000 ms elapsed of a 4000 ms window gives 0.5.
-                            Progress = Math.Min(((double)(currentTime - startTime)) / ((double)(endTime - startTime)), 1);
-                            NotifyPropertyChanged("Progress");
-                        }, null);
+                        // The stream slot is requested before the handler is attached, so samples are
+                        // only expected once the timeslots have been rewritten.
+                        await Board.RequestStreamAsync(BoardStreamType.LinearAcceleration);
+                        Board.Peripheral.StreamReceived += OnBoardStream;
                     }
 
-                    // Ended is posted after the last progress post, so observers on the same
-                    // context see the final progress before Ended.
-                    runContext.Post((object obj) => {
-                        Status = AxisAccelerationDetectorStatus.Ended;
-                        NotifyPropertyChanged("Status");
-                    }, null);
-                });
+                    // The timing loop runs on the thread pool so that Thread.Sleep never blocks the
+                    // context thread that receives the posted updates.
+                    await Task.Run(() =>
+                    {
+                        int startTime = (int)(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
+                        int endTime = startTime + measureTime;
+                        int currentTime = startTime;
 
+                        // Ahora calculamos las aceleraciones
+                        while (currentTime < endTime)
+                        {
+                            // The last sleep is shortened so the loop stops near the window's end. For
+                            // example, 40 ms remaining sleeps 40 ms, not 64.
+                            Thread.Sleep(Math.Min(endTime - currentTime, tickTime));
 
-                // The handler is detached before the slot is released, so no sample is tracked
-                // after the stream's budget is given back.
-                if (Method == AxisAccelerationDetectorMethod.Subscription)
+                            if (Method == AxisAccelerationDetectorMethod.Reading)
+                            {
+                                // Each read ends before the next tick, so reads never overlap.
+                                ReadAcceleration().Wait();
+                            }
+
+                            currentTime = (int)(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
+
+                            // The posted callback may run after the loop has moved on. Progress is
+                            // clamped to 1 because the final tick can pass endTime.
+                            runContext.Post((object obj) => {
+                                // Example: 2000 ms elapsed of a 4000 ms window gives 0.5.
+                                Progress = Math.Min(((double)(currentTime - startTime)) / ((double)(endTime - startTime)), 1);
+                                NotifyPropertyChanged("Progress");
+                            }, null);
+                        }
+
+                        // Ended is posted after the last progress post, so observers on the same
+                        // context see the final progress before Ended.
+                        runContext.Post((object obj) => {
+                            Status = AxisAccelerationDetectorStatus.Ended;
+                            NotifyPropertyChanged("Status");
+                        }, null);
+                    });
+                }
+                finally
                 {
-                    Board.Peripheral.StreamReceived -= OnBoardStream;
-                    await Board.ReleaseStreamAsync(BoardStreamType.LinearAcceleration);
+                    // The handler is detached before the slot is released, so no sample is tracked
+                    // after the stream's budget is given back.
+                    if (Method == AxisAccelerationDetectorMethod.Subscription)
+                    {
+                        Board.Peripheral.StreamReceived -= OnBoardStream;
+                        await Board.ReleaseStreamAsync(BoardStreamType.LinearAcceleration);
+                    }
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine("Exception while calibration " + e.Message);
+                // A failed pass still ends, with whatever was detected so far.
+                if (Status == AxisAccelerationDetectorStatus.Progress)
+                {
+                    Status = AxisAccelerationDetectorStatus.Ended;
+                    NotifyPropertyChanged("Status");
+                }
             }
         }
 
-        private async void ReadAcceleration()
+        private async Task ReadAcceleration()
         {
             try
             {
@@ -179,8 +191,8 @@ namespace ElraRia
                 directed = acceleration;
             }
 
-            // Strict comparison, so on a tie the earlier sample is kept. Start does not reset this
-            // value, so a stronger result from an earlier run persists.
+            // Strict comparison, so on a tie the earlier sample is kept. Start resets this value, so
+            // each run keeps only its own strongest sample.
             if (DetectedAcceleration == null || ((Vector3f)DetectedAcceleration).Length < directed.Length)
             {
                 DetectedAcceleration = directed;

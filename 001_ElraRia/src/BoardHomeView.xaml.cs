@@ -241,13 +241,13 @@ namespace ElraRia
 
         #endregion
 
-        private void DistressModeButton_Click(object sender, RoutedEventArgs e)
+        private async void DistressModeButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                // The returned task is not awaited, so the catch only sees errors thrown
-                // synchronously; the warning is cleared before the write completes.
-                board.Peripheral.MagnetormeterStateWriteAsync(!board.Peripheral.MagnetormeterState);
+                // The write is awaited, so a failed write shows the warning and a done one clears
+                // it.
+                await board.Peripheral.MagnetormeterStateWriteAsync(!board.Peripheral.MagnetormeterState);
                 UpdateWarningUI(false, null);
             }
             catch

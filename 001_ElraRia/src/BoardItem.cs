@@ -134,8 +134,8 @@ namespace ElraRia
                 bool eBarometerChanged = barometerSetup.Equals(boardPeripheral.BarometerSetup);
                 bool eModesChanged = emulationModes.Equals(boardPeripheral.EmulationModes);
                 // User info is compared in its encoded byte form, matching what is written back to
-                // the board.
-                bool eUserInfoChanged = userInfoCoder.Encode(userInfo).SequenceEqual(boardPeripheral.UserInfo);
+                // the board; absent board bytes count as a change, as in SendPropertiesAsync.
+                bool eUserInfoChanged = boardPeripheral.UserInfo != null && userInfoCoder.Encode(userInfo).SequenceEqual(boardPeripheral.UserInfo);
 
                 isSetupChanged = !eMouseChanged || !eJoystickChanged || !eFingerChanged || !eModesChanged || !eInputAxisChanged || !eAccelerationChanged ||
                                  !eBarometerChanged || !eUserInfoChanged;

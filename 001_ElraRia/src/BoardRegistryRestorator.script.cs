@@ -48,12 +48,12 @@ namespace ElraRia {
         /// discovered peripheral are skipped quietly.
         /// </summary>
         public async Task RestoreSession() {
-            RegistryKey software = Registry.CurrentUser.CreateSubKey("SOFTWARE");
-            RegistryKey suiteKey = software.OpenSubKey(keyName);
+            using RegistryKey software = Registry.CurrentUser.CreateSubKey("SOFTWARE");
+            using RegistryKey suiteKey = software.OpenSubKey(keyName);
             if(suiteKey != null) {
                 await suite.DiscoverBoardPeripherals();
                 foreach(var board in suite.Boards) {
-                    RegistryKey boardKey = suiteKey.OpenSubKey(board.Position.ToString());
+                    using RegistryKey boardKey = suiteKey.OpenSubKey(board.Position.ToString());
                     if(boardKey != null) {
                         // Pattern match skips missing values and values of any type other than
                         // string.
@@ -78,8 +78,8 @@ namespace ElraRia {
             get {
                 // CreateSubKey also creates SOFTWARE when it is missing, so reading this property
                 // can write to the registry.
-                RegistryKey software = Registry.CurrentUser.CreateSubKey("SOFTWARE");
-                RegistryKey suiteKey = software.OpenSubKey(keyName);
+                using RegistryKey software = Registry.CurrentUser.CreateSubKey("SOFTWARE");
+                using RegistryKey suiteKey = software.OpenSubKey(keyName);
                 return (suiteKey != null);
             }
         }

@@ -61,8 +61,8 @@ namespace ElraRia
         {
             this.flasher = DongleFlasher.Flasher;
 
-            // Polls every 500 ms on a thread-pool thread; the timer keeps running because
-            // ContentDisappeared does not stop it.
+            // Polls every 500 ms on a thread-pool thread while the page is shown; ContentDisappeared
+            // stops it and ContentAppeared starts it again.
             this.lookupTimer = new System.Timers.Timer(500) { AutoReset = true };
             this.lookupTimer.Elapsed += async delegate (object sender, ElapsedEventArgs e)
             {
@@ -89,13 +89,14 @@ namespace ElraRia
 
             await this.flasher.DiscoverDongleBootloadersAsync();
             var bootloader = flasher.DiscoveredBootloaders.FirstOrDefault();
-            if (bootloader != null)
+            // Taken only while no concurrent discovery has taken one, so it is subscribed and
+            // connected once.
+            if (bootloader != null && Interlocked.CompareExchange(ref this.bootloader, bootloader, null) == null)
             {
                 bootloader.PropertyChanged += Bootloader_PropertyChanged;
 
                 bootloader.Connect();
             }
-            this.bootloader = bootloader;
 
             // This runs off the UI thread when started from the timer, so UI updates are
             // marshalled through the Dispatcher.
@@ -116,9 +117,12 @@ namespace ElraRia
             {
                 await this.flasher.DiscoverDonglePeripheralsAsync();
 
-                this.peripheral = this.flasher.DiscoveredPeripherals.FirstOrDefault();
-                this.peripheral?.Connect();
-                this.peripheral?.ReadFirmwareVersion();
+                var peripheral = this.flasher.DiscoveredPeripherals.FirstOrDefault();
+                if (peripheral != null && Interlocked.CompareExchange(ref this.peripheral, peripheral, null) == null)
+                {
+                    peripheral.Connect();
+                    peripheral.ReadFirmwareVersion();
+                }
             }
         }
 
@@ -267,11 +271,12 @@ namespace ElraRia
             }
 
             // A board running normal firmware is switched to bootloader mode first; the peripheral
-            // field is kept, so UpdateUI still shows it as connected.
+            // is dropped, so it is discovered again once it runs its new firmware.
             if (this.bootloader == null && this.peripheral != null)
             {
                 this.peripheral.RebootToBootloader();
                 this.peripheral.Disconnect();
+                this.peripheral = null;
             }
             await WaitForBootloader();
 
@@ -287,10 +292,12 @@ namespace ElraRia
 
         public void ContentAppeared()
         {
+            this.lookupTimer.Start();
         }
 
         public void ContentDisappeared()
         {
+            StopHidStack();
         }
 
         public object MenuItem => null;

@@ -13,7 +13,7 @@ namespace ElraRia {
                 var info = new ComputerInfo();
 
                 try {
-                    var registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                    using var registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
 
                     if(registryKey != null) {
                         var versionString = registryKey.GetValue("CurrentVersion") as string;

@@ -18,8 +18,15 @@ namespace ElraRia
             get { return this.board; }
             set
             {
+                if (this.board != null)
+                {
+                    this.board.PropertyChanged -= Board_PropertyChanged;
+                }
                 this.board = value;
-                board.PropertyChanged += Board_PropertyChanged;
+                if (this.board != null)
+                {
+                    board.PropertyChanged += Board_PropertyChanged;
+                }
                 UpdateText();
                 UpdateState();
                 UpdateColor();
@@ -60,9 +67,9 @@ namespace ElraRia
 
         void UpdateState()
         {
-            // Enabled only while the board reports Working; a null board compares unequal and
+            // Enabled only while the board reports Working; a null board is not Working and
             // disables the tile.
-            this.IsEnabled = this.board?.Status == BoardItemStatus.Working;
+            this.IsEnabled = this.board?.Status is BoardItemStatus.Working;
             NotifyPropertyChanged("IsEnabled");
         }
 

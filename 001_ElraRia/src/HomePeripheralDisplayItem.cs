@@ -81,7 +81,8 @@ namespace ElraRia
         public HomePeripheralDisplayItem(BoardSuite suite)
         {
             this.suite = suite;
-            this.suite.PropertyChanged += OnSuitePropertyChanged;
+            // A weak subscription, so the shared suite does not keep discarded rows alive.
+            PropertyChangedEventManager.AddHandler(this.suite, OnSuitePropertyChanged, "");
         }
 
         /// <summary>

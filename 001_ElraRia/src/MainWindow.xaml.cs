@@ -173,14 +173,20 @@ namespace ElraRia {
 
             if(result == true) {
                 using(var stream = System.IO.File.OpenRead(openFileDialog.FileName)) {
-                    // Only AggregateException from loading is logged; other exceptions propagate
-                    // out of this async void handler.
+                    // A load that fails is logged and reported, and nothing is sent to the boards.
                     try {
                         new BoardXmlDocument(Entities.BoardSuite.Suite)
                             .Load(stream);
                     }
                     catch(AggregateException ex) {
                         ex.InnerExceptions.ForEach(x => { logger.Error(x.Message); });
+                        ShowMessage("Failed to load profile. Please check the file.", VMBase.ToastType.Error);
+                        return;
+                    }
+                    catch(Exception ex) {
+                        logger.Error(ex.Message);
+                        ShowMessage("Failed to load profile. Please check the file.", VMBase.ToastType.Error);
+                        return;
                     }
                 }
 

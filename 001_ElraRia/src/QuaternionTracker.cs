@@ -65,68 +65,80 @@ namespace ElraRia
                 NotifyPropertyChanged("Status");
                 NotifyPropertyChanged("Progress");
             
-                if (Method == QuaternionTrackerMethod.Subscription)
+                try
                 {
-                    // The stream is requested before the handler is attached, so quaternion events
-                    // arrive only once the request has completed.
-                    await Board.RequestStreamAsync(BoardStreamType.Quaternion);
-                    Board.Peripheral.StreamReceived += OnBoardStream;
-                }
-                
-                await Task.Run(() => {
-                    // DateTime ticks are 100 ns each, so dividing by 10000 gives milliseconds.
-                    long startTime = DateTime.Now.Ticks / 10000;
-                    long endTime = startTime + measureTime;
-                    long currentTime = startTime;
-
-                    while (currentTime < endTime)
+                    if (Method == QuaternionTrackerMethod.Subscription)
                     {
-                        // The last sleep is shortened so the pass ends at endTime and not at up to
-                        // 63 ms past it.
-                        Thread.Sleep((int)Math.Min(endTime - currentTime, tickTime));
-
-                        if (Method == QuaternionTrackerMethod.Reading)
-                        {
-                            // ReadQuaternion is async void and is not awaited. Reads can overlap
-                            // one another and can still complete after the loop has ended.
-                            ReadQuaternion();
-                        }
-
-                        currentTime = DateTime.Now.Ticks / 10000;
-                        runContext.Post(new SendOrPostCallback( (obj) =>
-                        {
-                            double current = (double)(currentTime - startTime);
-                            double total = endTime - startTime;
-                            // The value is clamped to 1.0 because currentTime can pass endTime
-                            // after the final sleep.
-                            Progress = Math.Min(current / total, 1.0);
-                            NotifyPropertyChanged("Progress");
-                        }), null);
+                        // The stream is requested before the handler is attached, so quaternion events
+                        // arrive only once the request has completed.
+                        await Board.RequestStreamAsync(BoardStreamType.Quaternion);
+                        Board.Peripheral.StreamReceived += OnBoardStream;
                     }
 
-                    runContext.Post(new SendOrPostCallback((obj) =>
-                    {
-                        Status = ValueTrackerStatus.Ended;
-                        Finished();
-                        NotifyPropertyChanged("Status");
-                    }), null);
-                });
+                    await Task.Run(() => {
+                        // DateTime ticks are 100 ns each, so dividing by 10000 gives milliseconds.
+                        long startTime = DateTime.Now.Ticks / 10000;
+                        long endTime = startTime + measureTime;
+                        long currentTime = startTime;
 
-                if (Method == QuaternionTrackerMethod.Subscription)
+                        while (currentTime < endTime)
+                        {
+                            // The last sleep is shortened so the pass ends at endTime and not at up to
+                            // 63 ms past it.
+                            Thread.Sleep((int)Math.Min(endTime - currentTime, tickTime));
+
+                            if (Method == QuaternionTrackerMethod.Reading)
+                            {
+                                // Each read ends before the next tick, so reads never overlap and
+                                // none completes after the loop has ended.
+                                ReadQuaternion().Wait();
+                            }
+
+                            currentTime = DateTime.Now.Ticks / 10000;
+                            runContext.Post(new SendOrPostCallback( (obj) =>
+                            {
+                                double current = (double)(currentTime - startTime);
+                                double total = endTime - startTime;
+                                // The value is clamped to 1.0 because currentTime can pass endTime
+                                // after the final sleep.
+                                Progress = Math.Min(current / total, 1.0);
+                                NotifyPropertyChanged("Progress");
+                            }), null);
+                        }
+
+                        runContext.Post(new SendOrPostCallback((obj) =>
+                        {
+                            Status = ValueTrackerStatus.Ended;
+                            Finished();
+                            NotifyPropertyChanged("Status");
+                        }), null);
+                    });
+                }
+                finally
                 {
-                    // The handler is detached before the stream is released, so no events reach
-                    // Track after Finished has been posted.
-                    Board.Peripheral.StreamReceived -= OnBoardStream;
-                    await Board.ReleaseStreamAsync(BoardStreamType.Quaternion);
+                    if (Method == QuaternionTrackerMethod.Subscription)
+                    {
+                        // The handler is detached before the stream is released, so no events reach
+                        // Track after Finished has been posted.
+                        Board.Peripheral.StreamReceived -= OnBoardStream;
+                        await Board.ReleaseStreamAsync(BoardStreamType.Quaternion);
+                    }
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine("Exception while calibration " + e.Message);
+                // A failed pass still ends, with whatever was tracked so far.
+                if (Status == ValueTrackerStatus.Progress)
+                {
+                    Status = ValueTrackerStatus.Ended;
+                    Finished();
+                    NotifyPropertyChanged("Status");
+                }
             }
         }
 
-        private async void ReadQuaternion()
+        private async Task ReadQuaternion()
         {
             try
             {

@@ -44,58 +44,71 @@ namespace ElraRia
             {
                 Status = SensorValueDetectorStatus.Detection;
                 Progress = 0.0;
+                DetectedMinValue = null;
+                DetectedMaxValue = null;
                 NotifyPropertyChanged("Status");
                 NotifyPropertyChanged("Progress");
 
-                await Board.RequestStreamAsync(BoardStreamType.FloatSequence);
-                Board.Peripheral.StreamReceived += OnBoardStream;
+                try
+                {
+                    await Board.RequestStreamAsync(BoardStreamType.FloatSequence);
+                    Board.Peripheral.StreamReceived += OnBoardStream;
 
-                await Task.Run(() => {
-                    long startTime = DateTime.Now.Ticks / 10000;
-                    long endTime = startTime + measureTime;
-                    long currentTime = startTime;
+                    await Task.Run(() => {
+                        long startTime = DateTime.Now.Ticks / 10000;
+                        long endTime = startTime + measureTime;
+                        long currentTime = startTime;
 
-                    while (currentTime < endTime)
-                    {
-                        // The final sleep is capped at the remaining time so the pass does not
-                        // overrun endTime.
-                        Thread.Sleep((int)Math.Min(endTime - currentTime, tickTime));
-
-                        currentTime = DateTime.Now.Ticks / 10000;
-                        runContext.Post(new SendOrPostCallback( (obj) =>
+                        while (currentTime < endTime)
                         {
-                            double current = (double)(currentTime - startTime);
-                            double total = endTime - startTime;
-                            Progress = Math.Min(current / total, 1.0);
-                            NotifyPropertyChanged("Progress");
+                            // The final sleep is capped at the remaining time so the pass does not
+                            // overrun endTime.
+                            Thread.Sleep((int)Math.Min(endTime - currentTime, tickTime));
+
+                            currentTime = DateTime.Now.Ticks / 10000;
+                            runContext.Post(new SendOrPostCallback( (obj) =>
+                            {
+                                double current = (double)(currentTime - startTime);
+                                double total = endTime - startTime;
+                                Progress = Math.Min(current / total, 1.0);
+                                NotifyPropertyChanged("Progress");
+                            }), null);
+                        }
+
+                        runContext.Post(new SendOrPostCallback((obj) =>
+                        {
+                            // Detected is reported only if at least one sample arrived during the
+                            // pass. Otherwise the status returns to Iddle.
+                            if (DetectedMinValue != null && DetectedMaxValue != null)
+                            {
+                                Status = SensorValueDetectorStatus.Detected;
+                            }
+                            else
+                            {
+                                Status = SensorValueDetectorStatus.Iddle;
+                            }
+
+                            NotifyPropertyChanged("Status");
                         }), null);
-                    }
-
-                    runContext.Post(new SendOrPostCallback((obj) =>
-                    {
-                        // Detected is reported only if at least one sample arrived during the
-                        // pass. Otherwise the status returns to Iddle.
-                        if (DetectedMinValue != null && DetectedMaxValue != null)
-                        {
-                            Status = SensorValueDetectorStatus.Detected;
-                        }
-                        else
-                        {
-                            Status = SensorValueDetectorStatus.Iddle;
-                        }
-
-                        NotifyPropertyChanged("Status");
-                    }), null);
-                });
-
-                // The handler is detached before the stream is released, so samples stop arriving
-                // once the pass has finished.
-                Board.Peripheral.StreamReceived -= OnBoardStream;
-                await Board.ReleaseStreamAsync(BoardStreamType.FloatSequence);
+                    });
+                }
+                finally
+                {
+                    // The handler is detached before the stream is released, so samples stop arriving
+                    // once the pass has finished.
+                    Board.Peripheral.StreamReceived -= OnBoardStream;
+                    await Board.ReleaseStreamAsync(BoardStreamType.FloatSequence);
+                }
             }
             catch (Exception e)
             {
                 Console.WriteLine("Exception while calibration " + e.Message);
+                // A failed pass still ends, as Iddle unless a result was already reported.
+                if (Status == SensorValueDetectorStatus.Detection)
+                {
+                    Status = SensorValueDetectorStatus.Iddle;
+                    NotifyPropertyChanged("Status");
+                }
             }
         }
 

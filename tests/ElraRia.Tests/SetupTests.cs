@@ -172,6 +172,14 @@ namespace ElraRia.Tests
             Assert.Equal(model.Axes[1].RealAxis, link.RealAxis);
             Assert.False(board.InputAxisSetup.TriggerLinks[0].IsEnabled);
             Assert.True(board.IsSetupChanged);
+
+            // Once sent, a link whose mode alone differs from the board's is a change again.
+            await board.SendPropertiesAsync();
+            Assert.False(board.IsSetupChanged);
+            var links = board.Peripheral.InputAxisSetup.TriggerLinks.ToArray();
+            links[2].Mode = AxisMode.Twist;
+            board.InputAxisSetup = new InputAxisSetup { TriggerLinks = links };
+            Assert.True(board.IsSetupChanged);
         }
     }
 
@@ -193,11 +201,12 @@ namespace ElraRia.Tests
         }
 
         [Fact]
-        public async Task TheAxisMovedMostIsDetectedAndNoMotionDetectsNone()
+        public async Task TheAxisMovedMostIsDetectedNoMotionDetectsNoneAndReadsDoNotOverlap()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var moved = await StubBoards.PairedAsync();
             var still = await StubBoards.PairedAsync();
+            var slow = await StubBoards.PairedAsync();
             // Stopped stub boards stream nothing of their own: the samples are the test's.
             await moved.Peripheral.StopAsync();
             await still.Peripheral.StopAsync();
@@ -216,12 +225,18 @@ namespace ElraRia.Tests
                 }
             });
             var stayed = Ended(idle, () => { });
+            // A board whose reads take longer than a tick is read one quaternion at a time.
+            RecordingBoard.Of(slow.Peripheral).ReadDelay = TimeSpan.FromMilliseconds(150);
+            var reading = new MotionLinkDetector(slow, new JoystickAxisDescriptorProvider(slow).Descriptors(), QuaternionTrackerMethod.Reading);
+            var read = Ended(reading, () => { });
             detector.Start();
             idle.Start();
-            await Task.WhenAll(turned, stayed);
+            reading.Start();
+            await Task.WhenAll(turned, stayed, read);
 
             Assert.Equal(2, detector.DetectedValue);
             Assert.Null(idle.DetectedValue);
+            Assert.Equal((1, 0), (RecordingBoard.Of(slow.Peripheral).MostReading, RecordingBoard.Of(slow.Peripheral).Reading));
         }
     }
 
@@ -257,6 +272,16 @@ namespace ElraRia.Tests
             var detected = detector.DetectedAcceleration.Value;
             Assert.Equal(0.6f, descriptor.ProjectValue(detected), 3);
             Assert.Equal(0f, detected.Y);
+
+            // Built where there is no context to post to, the pass fails, ends and gives the
+            // stream back.
+            SynchronizationContext.SetSynchronizationContext(null);
+            var failing = new AxisAccelerationDetector(board);
+            var failed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            failing.PropertyChanged += (s, e) => { if (failing.Status == AxisAccelerationDetectorStatus.Ended) failed.TrySetResult(true); };
+            failing.Start();
+            await failed.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            Assert.Equal(0, board.Peripheral.StreamTimeslots.LinearAcceleration);
         }
     }
 }

@@ -1,20 +1,25 @@
 using SolvoMex.Net.Board;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace ElraRia.Tests
 {
     /// <summary>
     /// A stub board seen through a proxy that records the members called on it, can report
-    /// another firmware version, and lets a test stream samples of its own.
+    /// another firmware version, can answer its reads late, and lets a test stream samples of its
+    /// own.
     /// </summary>
     public class RecordingBoard : DispatchProxy
     {
         public BoardPeripheralStub Inner;
         public string FirmwareVersion;
         public readonly List<string> Calls = new List<string>();
+        public TimeSpan ReadDelay;
+        public int Reading, MostReading;
         private SolvoMex.Base.BoardStreamEventHandler listeners;
 
         public void Emit(SolvoMex.Base.BoardStreamEventArgs sample) => listeners?.Invoke(this, sample);
@@ -48,7 +53,23 @@ namespace ElraRia.Tests
             {
                 return FirmwareVersion;
             }
+            if (targetMethod.Name.EndsWith("ReadAsync") && ReadDelay > TimeSpan.Zero)
+            {
+                return ReadLateAsync(targetMethod, args);
+            }
             return targetMethod.Invoke(Inner, args);
+        }
+
+        private async Task ReadLateAsync(MethodInfo targetMethod, object[] args)
+        {
+            var reading = Interlocked.Increment(ref Reading);
+            lock (Calls)
+            {
+                MostReading = Math.Max(MostReading, reading);
+            }
+            await Task.Delay(ReadDelay);
+            await (Task)targetMethod.Invoke(Inner, args);
+            Interlocked.Decrement(ref Reading);
         }
 
         public string[] Written => Calls.Where(x => x.EndsWith("WriteAsync")).ToArray();

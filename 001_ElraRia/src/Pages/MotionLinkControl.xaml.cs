@@ -326,9 +326,12 @@ namespace ElraRia.Pages
         {
             if (IsInitialized)
                 {
-                    // The selected index is used directly as the index into the links array.
+                    // The selected index is used directly as the index into the links array. The
+                    // link's values are loaded into the controls without being written back.
                     selectedMotionLinkIndex = AxesComboBox.SelectedIndex;
+                    isUpdating = true;
                     ContinueMotionLinkSelection();
+                    isUpdating = false;
                 }
         }
 

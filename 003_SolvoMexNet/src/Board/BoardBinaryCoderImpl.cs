@@ -37,13 +37,12 @@ namespace SolvoMex.Net.Board
         }
 
         /// <summary>
-        /// This computes 256 * ln(1 + value), and the cast truncates toward zero. For example, 0
-        /// gives 0 and e - 1 (about 1.718) gives 256. Values at or below -1 make the logarithm NaN
-        /// or negative infinity, so the cast result is not meaningful there.
+        /// The inverse of UnpackSensor: 256 * ln(value) + 1, rounded. For example, 1.0 gives 1, e
+        /// (about 2.718) gives 257, and 0 gives 0, no reading.
         /// </summary>
         private uint PackSensor(float value)
         {
-            return (uint) (256d * Math.Log(1d + value));
+            return (uint) Math.Max(0d, Math.Round(256d * Math.Log(value) + 1d));
         }
 
         #endregion
@@ -97,8 +96,8 @@ namespace SolvoMex.Net.Board
             // Allocate unmanaged memory
             var memory = Marshal.AllocHGlobal(size);
 
-            // Copy the struct to unmanaged memory
-            Marshal.StructureToPtr(value, memory, true);
+            // Copy the struct to unmanaged memory; the fresh memory holds nothing to free first
+            Marshal.StructureToPtr(value, memory, false);
             // Copy out before freeing. Once FreeHGlobal runs, the memory must not be touched
             // again.
             Marshal.Copy(memory, bytes, 0, size);

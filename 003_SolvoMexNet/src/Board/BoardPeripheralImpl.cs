@@ -156,8 +156,8 @@ namespace SolvoMex.Net.Board
 
         /// <summary>
         /// This is async void, so any exception escaping it would surface on the synchronization
-        /// context. Connection failures are therefore caught and logged here, and Status is left
-        /// unchanged.
+        /// context. Connection failures are therefore caught and logged here, the status timer is
+        /// stopped, and Disconnected is reported.
         /// </summary>
         private async void PeripheralPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -167,9 +167,12 @@ namespace SolvoMex.Net.Board
                 {
                     await HandlePeripheralConnectionAsync();
                 }
-                catch
+                catch (Exception ex)
                 {
-                    logger.Error("Unable to connect boardPeripheral");
+                    logger.Error("Unable to connect boardPeripheral " + ex.TraceMessage());
+                    StopStatusPropertiesTimer();
+                    Status = BoardStatus.Disconnected;
+                    NotifyPropertyChanged(nameof(Status));
                 }
             }
         }
@@ -242,12 +245,13 @@ namespace SolvoMex.Net.Board
         }
 
         /// <summary>
-        /// The first tick comes after one full interval, not immediately. Each tick posts to the
-        /// context captured in the constructor, so the battery and temperature reads and their
-        /// PropertyChanged events run there.
+        /// A running timer is stopped first. The first tick comes after one full interval, not
+        /// immediately. Each tick posts to the context captured in the constructor, so the battery
+        /// and temperature reads and their PropertyChanged events run there.
         /// </summary>
         private void RestartStatusPropertiesTimer()
         {
+            StopStatusPropertiesTimer();
             // 60000 ms gives 60 seconds between polls.
             var interval = 60000; //1 minutes
             statusPropertiesTimer = new Timer((item) =>
@@ -275,6 +279,7 @@ namespace SolvoMex.Net.Board
                 // An infinite due time and period prevent further ticks. A callback already posted
                 // to runContext may still run afterwards.
                 statusPropertiesTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                statusPropertiesTimer.Dispose();
                 statusPropertiesTimer = null;
                 logger.Info("Stopped status properties timer");
             }
@@ -315,6 +320,10 @@ namespace SolvoMex.Net.Board
             }
             else
             {
+                // Polling and stream notifications stop while the board is away; the next
+                // connection starts both again.
+                StopStatusPropertiesTimer();
+                BoardService?.GetCharacteristic(BoardCharacteristicUuids.SubscribedData).ValueChanged -= SubscriptionCharacteristic_ValueChanged;
                 Status = BoardStatus.Disconnected;
                 NotifyPropertyChanged(nameof(Status));
             }

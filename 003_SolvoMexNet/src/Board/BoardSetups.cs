@@ -123,12 +123,13 @@ namespace SolvoMex.Net.Board
         #endregion
 
         /// <summary>
-        /// Equality compares the enabled flag, the axis and both triggers, and GetHashCode combines
-        /// exactly those same fields.
+        /// Equality compares the enabled flag, the mode, the axis and both triggers, and GetHashCode
+        /// combines exactly those same fields.
         /// </summary>
         public bool Equals(InputAxisLink other)
         {
             return IsEnabled == other.IsEnabled &&
+                   Mode == other.Mode &&
                    RealAxis == other.RealAxis &&
                    PrimaryTrigger == other.PrimaryTrigger &&
                    SecondaryTrigger == other.SecondaryTrigger;
@@ -142,6 +143,7 @@ namespace SolvoMex.Net.Board
         public override int GetHashCode()
         {
             return Convert.ToInt32(IsEnabled) ^
+                   Mode.GetHashCode() ^
                    RealAxis.GetHashCode() ^
                    PrimaryTrigger.GetHashCode() ^
                    SecondaryTrigger.GetHashCode();

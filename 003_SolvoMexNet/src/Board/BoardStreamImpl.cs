@@ -546,8 +546,8 @@ namespace SolvoMex.Net.Board
             // 16 is the parcel length, ergo we have to send 16 each
             const int parcelLength = 16;
 
-            // calculate count of requests
-            var numOfRequests = (buffer.Length / parcelLength) + 1;
+            // calculate count of requests, the last one possibly shorter
+            var numOfRequests = (buffer.Length + parcelLength - 1) / parcelLength;
 
             // perform all requests
             for (var i = 0; i < numOfRequests; i++)

@@ -28,11 +28,18 @@ namespace SolvoMex.Net.Gatt {
 		private event TypedEventHandler valueChanged;
 		public event TypedEventHandler ValueChanged {
 			add {
+				// The platform handler is attached for the first subscriber only, and detached after
+				// the last one leaves.
+				if (valueChanged == null) {
+					characteristic.ValueChanged += Characteristic_ValueChanged;
+				}
 				valueChanged += value;
-				characteristic.ValueChanged += Characteristic_ValueChanged;
 			}
 			remove {
 				valueChanged -= value;
+				if (valueChanged == null) {
+					characteristic.ValueChanged -= Characteristic_ValueChanged;
+				}
 			}
 		}
 
@@ -49,7 +56,7 @@ namespace SolvoMex.Net.Gatt {
             string s = BitConverter.ToString(resultBytes).Replace("-", " ");
             logger.Trace("Changed characteristic value " + sender.Uuid + " [" + s + "]");
 
-            // With no subscribers, the value is still read and logged but no event is raised.
+            // A subscriber may leave while a value arrives; with none left, no event is raised.
             if (valueChanged != null) {
                 CharacteristicValueChangedEventArgs eventArgs = new CharacteristicValueChangedEventArgs() {
                     CharacteristicValue = resultBytes,
