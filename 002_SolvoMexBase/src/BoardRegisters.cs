@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace SolvoMex.Base
@@ -224,7 +225,7 @@ namespace SolvoMex.Base
       {
          return IsEnabled == other.IsEnabled && Target == other.Target && Limit == other.Limit &&
             MinValue == other.MinValue && MaxValue == other.MaxValue &&
-            System.Linq.Enumerable.SequenceEqual(Keys, other.Keys);
+            Keys.SequenceEqual(other.Keys);
       }
 
       public override bool Equals(object obj)
