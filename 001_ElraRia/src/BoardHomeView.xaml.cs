@@ -247,7 +247,7 @@ namespace ElraRia
             {
                 // The write is awaited, so a failed write shows the warning and a done one clears
                 // it.
-                await board.Peripheral.MagnetormeterStateWriteAsync(!board.Peripheral.MagnetormeterState);
+                await board.Peripheral.MagnetometerStateWriteAsync(!board.Peripheral.MagnetometerState);
                 UpdateWarningUI(false, null);
             }
             catch

@@ -462,24 +462,24 @@ namespace SolvoMex.Net.Board
             await SendRequestAsync(16, data);
         }
 
-        public bool MagnetormeterState { get; private set; }
+        public bool MagnetometerState { get; private set; }
 
-        public async Task MagnetormeterStateReadAsync()
+        public async Task MagnetometerStateReadAsync()
         {
             byte[] data = await ReadRegisterAsync(1);
             // Any nonzero byte reads as true.
-            MagnetormeterState = data[0] != 0;
-            logger.Info("Read magnetormeter state, it is " + MagnetormeterState);
-            NotifyPropertyChanged(nameof(MagnetormeterState));
+            MagnetometerState = data[0] != 0;
+            logger.Info("Read magnetometer state, it is " + MagnetometerState);
+            NotifyPropertyChanged(nameof(MagnetometerState));
         }
 
-        public async Task MagnetormeterStateWriteAsync(bool value)
+        public async Task MagnetometerStateWriteAsync(bool value)
         {
             // Writes 1 or 0, a single byte.
             byte[] data = new byte[] { value ? (byte)1 : (byte)0 };
             await WriteRegisterAsync(1, data);
-            MagnetormeterState = value;
-            NotifyPropertyChanged(nameof(MagnetormeterState));
+            MagnetometerState = value;
+            NotifyPropertyChanged(nameof(MagnetometerState));
         }
 
         /// <summary>

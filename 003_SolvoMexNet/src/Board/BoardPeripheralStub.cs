@@ -30,7 +30,7 @@ namespace SolvoMex.Net.Board
         private string firmwareVersion = BoardDescriptor.MinimumFirmwareVersion + ".0.0";
         private string serialNumber;
         private bool emulationState;
-        private bool magnetormeterState;
+        private bool magnetometerState;
         private byte[] userInfo = new byte[64];
         private StreamTimeslots streamTimeslots = StreamTimeslots.Zero;
         private EmulationModes emulationModes = new EmulationModes { Mouse = true, Fingers = true };
@@ -59,7 +59,7 @@ namespace SolvoMex.Net.Board
         public int BatteryLevel { get; private set; }
         public float Temperature { get; private set; }
         public bool EmulationState { get; private set; }
-        public bool MagnetormeterState { get; private set; }
+        public bool MagnetometerState { get; private set; }
         public Vector3f LinearAcceleration { get; private set; }
         public Quaternionf TaredQuaternion { get; private set; }
         public byte[] UserInfo { get; private set; }
@@ -90,7 +90,7 @@ namespace SolvoMex.Net.Board
         public Task BatteryLevelReadAsync() => Changed(nameof(BatteryLevel), () => BatteryLevel = 100 - (int)(time / 60) % 100);
         public Task TemperatureReadAsync() => Changed(nameof(Temperature), () => Temperature = 30f + (float)Math.Sin(time / 10));
         public Task EmulationStateReadAsync() => Changed(nameof(EmulationState), () => EmulationState = emulationState);
-        public Task MagnetormeterStateReadAsync() => Changed(nameof(MagnetormeterState), () => MagnetormeterState = magnetormeterState);
+        public Task MagnetometerStateReadAsync() => Changed(nameof(MagnetometerState), () => MagnetometerState = magnetometerState);
         public Task LinearAccelerationReadAsync() => Changed(nameof(LinearAcceleration), () => LinearAcceleration = AccelerationAt(time));
         public Task TaredQuaternionReadAsync() => Changed(nameof(TaredQuaternion), () => TaredQuaternion = QuaternionAt(time));
         public Task UserInfoReadAsync() => Changed(nameof(UserInfo), () => UserInfo = userInfo);
@@ -106,7 +106,7 @@ namespace SolvoMex.Net.Board
         public Task StreamTimeslotsWriteAsync(StreamTimeslots value) => Changed(nameof(StreamTimeslots), () => StreamTimeslots = streamTimeslots = value);
         public Task EmulationModesWriteAsync(EmulationModes value) => Changed(nameof(EmulationModes), () => EmulationModes = emulationModes = value);
         public Task EmulationStateWriteAsync(bool value) => Changed(nameof(EmulationState), () => EmulationState = emulationState = value);
-        public Task MagnetormeterStateWriteAsync(bool value) => Changed(nameof(MagnetormeterState), () => MagnetormeterState = magnetormeterState = value);
+        public Task MagnetometerStateWriteAsync(bool value) => Changed(nameof(MagnetometerState), () => MagnetometerState = magnetometerState = value);
         public Task MouseSetupWriteAsync(IMouseSetup value) => Changed(nameof(MouseSetup), () => MouseSetup = mouseSetup = value);
         public Task JoystickSetupWriteAsync(IJoystickSetup value) => Changed(nameof(JoystickSetup), () => JoystickSetup = joystickSetup = value);
         public Task FingerSetupWriteAsync(IFingerSetup value) => Changed(nameof(FingerSetup), () => FingerSetup = fingerSetup = value);

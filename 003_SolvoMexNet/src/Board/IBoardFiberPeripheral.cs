@@ -29,7 +29,7 @@ namespace SolvoMex.Net.Board
         int BatteryLevel { get; }
         float Temperature { get; }
         bool EmulationState { get; }
-        bool MagnetormeterState { get; }
+        bool MagnetometerState { get; }
         Vector3f LinearAcceleration { get; }
         Quaternionf TaredQuaternion { get; }
         byte[] UserInfo { get; }
@@ -47,7 +47,7 @@ namespace SolvoMex.Net.Board
         Task BatteryLevelReadAsync();
         Task TemperatureReadAsync();
         Task EmulationStateReadAsync();
-        Task MagnetormeterStateReadAsync();
+        Task MagnetometerStateReadAsync();
         Task LinearAccelerationReadAsync();
         Task TaredQuaternionReadAsync();
         Task UserInfoReadAsync();
@@ -63,7 +63,7 @@ namespace SolvoMex.Net.Board
         Task StreamTimeslotsWriteAsync(StreamTimeslots value);
         Task EmulationModesWriteAsync(EmulationModes value);
         Task EmulationStateWriteAsync(bool value);
-        Task MagnetormeterStateWriteAsync(bool value);
+        Task MagnetometerStateWriteAsync(bool value);
         Task UserInfoWriteAsync(byte[] value);
         Task MouseSetupWriteAsync(IMouseSetup value);
         Task JoystickSetupWriteAsync(IJoystickSetup value);
