@@ -265,7 +265,7 @@ namespace SolvoMex.Net.Board
         private async Task<ReadResponsePart> SendRequestPartAsync(WriteRequestPart request)
         {
             // make request object, write
-            var n = 0x2; // because of name, id, length, and sequence type
+            var headerLength = 0x2; // because of name, id, length, and sequence type
 
             // if it is part of a sequence, there is 2 more bytes of sequence index.
             // these indexes may be omitted in the read response, then. handle this case, too.
@@ -273,12 +273,12 @@ namespace SolvoMex.Net.Board
                 request.SequenceType == SequenceType.LastPartRequest ||
                 request.SequenceType == SequenceType.ReadPart)
             {
-                n += 2;
+                headerLength += 2;
             }
 
             // Two header bytes, plus two for the sequence index on sequenced types, plus the
             // payload.
-            var buffer = new byte[n + request.Data.Length];
+            var buffer = new byte[headerLength + request.Data.Length];
 
             // Name takes the low six bits and id the top two, so names above 63 and ids above 3
             // lose bits.
@@ -298,7 +298,7 @@ namespace SolvoMex.Net.Board
                 Array.Copy(BitConverter.GetBytes(request.SequenceIndex), 0, buffer, 2, 2);
             }
 
-            Array.Copy(request.Data, 0, buffer, n, request.Data.Length);
+            Array.Copy(request.Data, 0, buffer, headerLength, request.Data.Length);
 
             logger.Debug($"Request part: {request} [{ByteArray.Print(buffer)}]");
 
@@ -392,7 +392,7 @@ namespace SolvoMex.Net.Board
             // the buffer must be big enough to have data stored in it
             if (buffer.Length < off + len)
             {
-                logger.Debug($"Response buffer ({((int)buffer.Length).ToString()}) is not covering data size ({((int)(off + len)).ToString()}))");
+                logger.Debug($"Response buffer ({buffer.Length}) is not covering data size ({off + len}))");
                 return;
             }
 
@@ -450,55 +450,55 @@ namespace SolvoMex.Net.Board
             var id = NextIdentifier();
 
             // first, write sample request
-            var x = new WriteRequestPart { Name = name, Id = id, Data = data, SequenceIndex = 0, SequenceType = SequenceType.SampleRequest };
+            var request = new WriteRequestPart { Name = name, Id = id, Data = data, SequenceIndex = 0, SequenceType = SequenceType.SampleRequest };
             
             // The first reply either holds the whole answer or starts a sequence the board then
             // sends part by part.
-            var y = await SendRequestPartAsync(x);
+            var response = await SendRequestPartAsync(request);
 
-            var si = (StatusCode)y.ErrorCode;
+            var status = (StatusCode)response.ErrorCode;
 
-            if (si != StatusCode.NoError)
+            if (status != StatusCode.NoError)
             {
-                var msg = $"Received inexpective status code: {si}";
+                var msg = $"Received inexpective status code: {status}";
                 logger.Error(msg);
                 throw new BoardHardwareException(msg);
             }
 
             // if the response requires sequence
             // --> according to doc, it should be clear that we obtained the corresponding response by these values
-            if (y.SequenceType == SequenceType.SequentialRequest || y.SequenceType == SequenceType.LastPartRequest)
+            if (response.SequenceType == SequenceType.SequentialRequest || response.SequenceType == SequenceType.LastPartRequest)
             {
                 // The sequenced answer starts with two bytes of length and two of CRC16 over the
                 // payload.
                 var buffer = new byte[] { };
-                MutableArray.Append(ref buffer, y.Data);
+                MutableArray.Append(ref buffer, response.Data);
 
                 // Each ReadPart asks for the index after the previous one until the board marks
                 // the last part.
-                while (y.SequenceType != SequenceType.LastPartRequest)
+                while (response.SequenceType != SequenceType.LastPartRequest)
                 {
                     // sequential reads: continouusly read next part (parts are not part of read-request or sequential write-requests)
                     // if read answer done: confirm, finish
 
-                    var sequenceIndex = y.SequenceIndex + 1;
+                    var sequenceIndex = response.SequenceIndex + 1;
 
-                    x = new WriteRequestPart { Name = name, Id = id, SequenceIndex = (ushort)sequenceIndex, SequenceType = SequenceType.ReadPart };
+                    request = new WriteRequestPart { Name = name, Id = id, SequenceIndex = (ushort)sequenceIndex, SequenceType = SequenceType.ReadPart };
                     
                     // this call is blocking and will return only when the requests
                     // condition for finish is fulfilled
-                    y = await SendRequestPartAsync(x);
+                    response = await SendRequestPartAsync(request);
 
-                    si = (StatusCode)y.ErrorCode;
+                    status = (StatusCode)response.ErrorCode;
 
-                    if (si != StatusCode.NoError)
+                    if (status != StatusCode.NoError)
                     {
-                        var msg = $"Received inexpective status code: {si}";
+                        var msg = $"Received inexpective status code: {status}";
                         logger.Error(msg);
                         throw new BoardHardwareException(msg);
                     }
                     
-                    MutableArray.Append(ref buffer, y.Data);
+                    MutableArray.Append(ref buffer, response.Data);
                 }
 
                 // calculate crc16 and check if equal to received one
@@ -516,7 +516,7 @@ namespace SolvoMex.Net.Board
             }
             else
             {
-                return y.Data;
+                return response.Data;
             }
         }
 
@@ -536,11 +536,11 @@ namespace SolvoMex.Net.Board
             // Prefix is the length as a ushort, then CRC16 of the data, then the data itself.
             var buffer = new byte[data.Length + 4];
             var crc = Crc16.ComputeChecksum(data, 0, data.Length);
-            var l = BitConverter.GetBytes((ushort)data.Length);
-            var chk = BitConverter.GetBytes(crc);
+            var lengthBytes = BitConverter.GetBytes((ushort)data.Length);
+            var crcBytes = BitConverter.GetBytes(crc);
 
-            Array.Copy(l, 0, buffer, 0, 2);
-            Array.Copy(chk, 0, buffer, 2, 2);
+            Array.Copy(lengthBytes, 0, buffer, 0, 2);
+            Array.Copy(crcBytes, 0, buffer, 2, 2);
             Array.Copy(data, 0, buffer, 4, data.Length);
 
             // 16 is the parcel length, ergo we have to send 16 each
@@ -559,34 +559,34 @@ namespace SolvoMex.Net.Board
                 // build request
                 if (i == (numOfRequests - 1))
                 {
-                    var r = new WriteRequestPart { Name = name, Id = id, Data = MutableArray.SubArray(buffer, startIndex, endIndex - startIndex), SequenceIndex = (ushort)i, SequenceType = SequenceType.LastPartRequest };
+                    var request = new WriteRequestPart { Name = name, Id = id, Data = MutableArray.SubArray(buffer, startIndex, endIndex - startIndex), SequenceIndex = (ushort)i, SequenceType = SequenceType.LastPartRequest };
                     
-                    var rs = await SendRequestPartAsync(r);
+                    var response = await SendRequestPartAsync(request);
 
-                    var si = (StatusCode)rs.ErrorCode;
+                    var status = (StatusCode)response.ErrorCode;
 
                     // Only the last part's reply should say AllDataReceivedOK; earlier parts have
                     // to reply NoError.
-                    if (si != StatusCode.AllDataReceivedOK)
+                    if (status != StatusCode.AllDataReceivedOK)
                     {
-                        var msg = $"Expected {StatusCode.AllDataReceivedOK}, but received {si}";
+                        var msg = $"Expected {StatusCode.AllDataReceivedOK}, but received {status}";
                         logger.Error(msg);
                         throw new BoardHardwareException(msg);
                     }
 
-                    return rs.Data;
+                    return response.Data;
                 }
                 else
                 {
-                    var r = new WriteRequestPart { Name = name, Id = id, Data = MutableArray.SubArray(buffer, startIndex, endIndex - startIndex), SequenceIndex = (ushort)i, SequenceType = SequenceType.SequentialRequest };
+                    var request = new WriteRequestPart { Name = name, Id = id, Data = MutableArray.SubArray(buffer, startIndex, endIndex - startIndex), SequenceIndex = (ushort)i, SequenceType = SequenceType.SequentialRequest };
                     
-                    var rs = await SendRequestPartAsync(r);
+                    var response = await SendRequestPartAsync(request);
 
-                    var si = (StatusCode)rs.ErrorCode;
+                    var status = (StatusCode)response.ErrorCode;
 
-                    if (si != StatusCode.NoError)
+                    if (status != StatusCode.NoError)
                     {
-                        var msg = $"Expected {StatusCode.NoError}, but received {si}";
+                        var msg = $"Expected {StatusCode.NoError}, but received {status}";
                         logger.Error(msg);
                         throw new BoardHardwareException(msg);
                     }
