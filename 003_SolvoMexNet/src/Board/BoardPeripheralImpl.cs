@@ -104,13 +104,13 @@ namespace SolvoMex.Net.Board
             // The second header byte is the declared payload size. Decoders compare it with byte
             // counts, not element counts. For example, a quaternion frame needs a value of at
             // least 16.
-            byte affectedSensorsCount = frame[1];
+            byte declaredSize = frame[1];
 
             int dataSize = frame.Length - 2;
             // Rejects frames whose declared size exceeds the real payload. Together with each
             // decoder's minimum check, this keeps BitConverter reads inside the array. Example: a
             // 14-byte frame gives a 12-byte payload, so a header size of 16 is dropped here.
-            if (dataSize < affectedSensorsCount)
+            if (dataSize < declaredSize)
                 return;
 
             // Copies the payload so decoders can index from offset 0. After the two header bytes,
@@ -123,13 +123,13 @@ namespace SolvoMex.Net.Board
             switch (streamType)
             {
                 case BoardStreamType.TaredQuaternion:
-                    DecodeQuaternion(streamType, affectedSensorsCount, data);
+                    DecodeQuaternion(streamType, declaredSize, data);
                     break;
 
                 case BoardStreamType.AbsoluteAltitude:
                 case BoardStreamType.TaredAltitude:
                 case BoardStreamType.Pressure:
-                    DecodeFloat(streamType, affectedSensorsCount, data);
+                    DecodeFloat(streamType, declaredSize, data);
                     break;
 
                 case BoardStreamType.LinearAcceleration:
@@ -137,13 +137,13 @@ namespace SolvoMex.Net.Board
                 case BoardStreamType.RawMagneticFieldStream:
                 case BoardStreamType.GyroRateShortStream:
                 case BoardStreamType.GyroRateStream:
-                    DecodeVector(streamType, affectedSensorsCount, data);
+                    DecodeVector(streamType, declaredSize, data);
                     break;
 
                 case BoardStreamType.FingerSensorsState:
                     // Sensor frames are decoded only when the declared size covers
                     // BoardDescriptor.SensorsCount. Smaller frames are ignored.
-                    if (affectedSensorsCount >= BoardDescriptor.SensorsCount)
+                    if (declaredSize >= BoardDescriptor.SensorsCount)
                     {
                         float[] sensors = Coder.UnpackSensors(data);
                         logger.Trace("Decoded sensors state ");
@@ -613,8 +613,7 @@ namespace SolvoMex.Net.Board
         {
             byte[] data = await ReadAndCheckRegisterAsync(5, 12);
 
-            var linearAcceleration = new Vector3f(BitConverter.ToSingle(data, 0), BitConverter.ToSingle(data, 4), BitConverter.ToSingle(data, 8));
-            LinearAcceleration = linearAcceleration;
+            LinearAcceleration = new Vector3f(BitConverter.ToSingle(data, 0), BitConverter.ToSingle(data, 4), BitConverter.ToSingle(data, 8));
             logger.Info("Read linear acceleration");
             NotifyPropertyChanged(nameof(LinearAcceleration));
         }
@@ -625,8 +624,7 @@ namespace SolvoMex.Net.Board
         {
             // The length is not checked here. Fewer than four bytes makes BitConverter throw.
             byte[] data = await ReadRegisterAsync(6);
-            float value = BitConverter.ToSingle(data, 0);
-            AbsoluteAltitude = value;
+            AbsoluteAltitude = BitConverter.ToSingle(data, 0);
             logger.Info("Read altitude");
             NotifyPropertyChanged(nameof(AbsoluteAltitude));
         }
@@ -640,12 +638,11 @@ namespace SolvoMex.Net.Board
             // The register layout here differs from the streamed frame in DecodeQuaternion. Bytes
             // 12..15 go first, then 0..3, 4..7 and 8..11. Sixteen bytes are guaranteed by
             // ReadAndCheckRegisterAsync.
-            var taredQuaternion = new Quaternionf(
+            TaredQuaternion = new Quaternionf(
                 BitConverter.ToSingle(data, 12),
                 BitConverter.ToSingle(data, 0),
                 BitConverter.ToSingle(data, 4),
                 BitConverter.ToSingle(data, 8));
-            TaredQuaternion = taredQuaternion;
             logger.Info("Read quaternion");
             NotifyPropertyChanged(nameof(TaredQuaternion));
         }
@@ -660,8 +657,7 @@ namespace SolvoMex.Net.Board
             var data = await characteristic.ReadValueAsync(CacheMode.Uncached);
 
             // Only the first byte of the battery level characteristic is used.
-            int result = data[0];
-            BatteryLevel = result;
+            BatteryLevel = data[0];
             logger.Info("Read battery level, it is " + BatteryLevel);
             NotifyPropertyChanged(nameof(BatteryLevel));
         }
@@ -672,8 +668,7 @@ namespace SolvoMex.Net.Board
 
             // Trailing padding is removed by ByteArray.Trim before decoding. Non-ASCII bytes
             // decode as '?'.
-            string version = Encoding.ASCII.GetString(ByteArray.Trim(data));
-            FirmwareVersion = version;
+            FirmwareVersion = Encoding.ASCII.GetString(ByteArray.Trim(data));
             logger.Info("Read firmware version, it is " + FirmwareVersion);
             NotifyPropertyChanged(nameof(FirmwareVersion));
         }
@@ -682,8 +677,7 @@ namespace SolvoMex.Net.Board
         {
             byte[] data = await ReadRegisterAsync(15);
 
-            string version = Encoding.ASCII.GetString(ByteArray.Trim(data));
-            SerialNumber = version;
+            SerialNumber = Encoding.ASCII.GetString(ByteArray.Trim(data));
             logger.Info("Read serial number, it is '" + SerialNumber + "'");
             NotifyPropertyChanged(nameof(SerialNumber));
         }
@@ -713,8 +707,7 @@ namespace SolvoMex.Net.Board
                 throw new BoardHardwareException(message);
             }
 
-            float value = BitConverter.ToSingle(data, 0);
-            Temperature = value;
+            Temperature = BitConverter.ToSingle(data, 0);
             logger.Info("Read board temperature, it is " + Temperature);
             NotifyPropertyChanged(nameof(Temperature));
         }
@@ -733,13 +726,12 @@ namespace SolvoMex.Net.Board
                 throw new BoardHardwareException(message);
             }
 
-            var color = new BoardColor()
+            IndicatorColor = new BoardColor()
             {
                 Red = data[0],
                 Green = data[1],
                 Blue = data[2]
             };
-            IndicatorColor = color;
             logger.Info("Read indicator color, it is " + IndicatorColor);
             NotifyPropertyChanged(nameof(IndicatorColor));
         }
@@ -766,8 +758,7 @@ namespace SolvoMex.Net.Board
                 throw new BoardHardwareException(message);
             }
 
-            float value = BitConverter.ToSingle(data, 0);
-            BatteryVoltage = value;
+            BatteryVoltage = BitConverter.ToSingle(data, 0);
             logger.Info("Read battery voltage, it is " + BatteryVoltage);
             NotifyPropertyChanged(nameof(BatteryVoltage));
         }
@@ -779,7 +770,7 @@ namespace SolvoMex.Net.Board
             byte[] data = await ReadRegisterAsync(20);
 
             // User info must be exactly 64 bytes in both directions.
-            if (data.Length != 64)
+            if (data.Length != BoardUserInfoCoder.Size)
             {
                 string message = "Received wrong user info size " + data.Length;
                 logger.Error(message);
@@ -793,7 +784,7 @@ namespace SolvoMex.Net.Board
 
         public async Task UserInfoWriteAsync(byte[] value)
         {
-            if (value.Length != 64)
+            if (value.Length != BoardUserInfoCoder.Size)
             {
                 string message = "Attempting to write wrong user info size " + value.Length;
                 logger.Error(message);
@@ -903,15 +894,15 @@ namespace SolvoMex.Net.Board
                 // hold the descriptor, primary trigger and secondary trigger. Example: sensor 2
                 // uses 4193, 4194 and 4195.
                 ushort register = (ushort)(4161 + i * 16);
-                byte[] data = await ReadRegisterAsync((ushort)(register));
+                byte[] data = await ReadRegisterAsync(register);
                 triggerLink.Info = Coder.DecodeSensorDescriptor(data);
 
                 register = (ushort)(4161 + i * 16 + 1);
-                data = await ReadRegisterAsync((ushort)(register));
+                data = await ReadRegisterAsync(register);
                 triggerLink.PrimaryTrigger = Coder.DecodeKeyTrigger(data);
 
                 register = (ushort)(4161 + i * 16 + 2);
-                data = await ReadRegisterAsync((ushort)(register));
+                data = await ReadRegisterAsync(register);
                 triggerLink.SecondaryTrigger = Coder.DecodeKeyTrigger(data);
                 sensors[i] = triggerLink;
             }
@@ -964,15 +955,15 @@ namespace SolvoMex.Net.Board
                 InputAxisLink triggerLink = new InputAxisLink();
                 // Same 16-register stride, starting at 4353. Link 1 uses 4369, 4370 and 4371.
                 ushort register = (ushort)(4353 + i * 16);
-                byte[] data = await ReadRegisterAsync((ushort)(register));
+                byte[] data = await ReadRegisterAsync(register);
                 triggerLink.Info = Coder.DecodeInputAxisInfo(data);
 
                 register = (ushort)(4353 + i * 16 + 1);
-                data = await ReadRegisterAsync((ushort)(register));
+                data = await ReadRegisterAsync(register);
                 triggerLink.PrimaryTrigger = Coder.DecodeKeyTrigger(data);
 
                 register = (ushort)(4353 + i * 16 + 2);
-                data = await ReadRegisterAsync((ushort)(register));
+                data = await ReadRegisterAsync(register);
                 triggerLink.SecondaryTrigger = Coder.DecodeKeyTrigger(data);
                 triggerLinks[i] = triggerLink;
             }
@@ -1021,15 +1012,15 @@ namespace SolvoMex.Net.Board
                 BoostAxisLink triggerLink = new BoostAxisLink();
                 // Same 16-register stride, starting at 4609. Link 1 uses 4625, 4626 and 4627.
                 ushort register = (ushort)(4609 + i * 16);
-                byte[] data = await ReadRegisterAsync((ushort)(register));
+                byte[] data = await ReadRegisterAsync(register);
                 triggerLink.Info = Coder.DecodeBoostAxisInfo(data);
 
                 register = (ushort)(4609 + i * 16 + 1);
-                data = await ReadRegisterAsync((ushort)(register));
+                data = await ReadRegisterAsync(register);
                 triggerLink.PrimaryTrigger = Coder.DecodeKeyTrigger(data);
 
                 register = (ushort)(4609 + i * 16 + 2);
-                data = await ReadRegisterAsync((ushort)(register));
+                data = await ReadRegisterAsync(register);
                 triggerLink.SecondaryTrigger = Coder.DecodeKeyTrigger(data);
                 triggerLinks[i] = triggerLink;
 
@@ -1048,15 +1039,15 @@ namespace SolvoMex.Net.Board
 
                 ushort register = (ushort)(4609 + i * 16);
                 byte[] data = Coder.Encode(triggerLink.Info);
-                await WriteRegisterAsync((ushort)(register), data);
+                await WriteRegisterAsync(register, data);
 
                 register = (ushort)(4609 + i * 16 + 1);
                 data = Coder.Encode(triggerLink.PrimaryTrigger);
-                await WriteRegisterAsync((ushort)(register), data);
+                await WriteRegisterAsync(register, data);
 
                 register = (ushort)(4609 + i * 16 + 2);
                 data = Coder.Encode(triggerLink.SecondaryTrigger);
-                await WriteRegisterAsync((ushort)(register), data);
+                await WriteRegisterAsync(register, data);
             }
             AccelerationSetup = value;
             logger.Info("Wrote board acceleration setup, it is " + AccelerationSetup);
@@ -1080,8 +1071,7 @@ namespace SolvoMex.Net.Board
                 ushort register = (ushort)(4865 + i);
                 byte[] data = await ReadRegisterAsync(register);
 
-                var trigger = Coder.DecodeKeyTrigger(data);
-                triggers[i] = trigger;
+                triggers[i] = Coder.DecodeKeyTrigger(data);
             }
             result.Triggers = triggers;
             BarometerSetup = result;

@@ -31,7 +31,7 @@ namespace SolvoMex.Net.Board
         private string serialNumber;
         private bool emulationState;
         private bool magnetometerState;
-        private byte[] userInfo = new byte[64];
+        private byte[] userInfo = new byte[BoardUserInfoCoder.Size];
         private StreamTimeslots streamTimeslots = StreamTimeslots.Zero;
         private EmulationModes emulationModes = new EmulationModes { Mouse = true, Fingers = true };
         private IMouseSetup mouseSetup = new MouseSetup();
@@ -116,7 +116,7 @@ namespace SolvoMex.Net.Board
 
         public Task UserInfoWriteAsync(byte[] value)
         {
-            if (value.Length != 64)
+            if (value.Length != BoardUserInfoCoder.Size)
             {
                 throw new BoardHardwareException("Attempting to write wrong user info size " + value.Length);
             }
