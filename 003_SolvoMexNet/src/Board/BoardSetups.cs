@@ -163,7 +163,7 @@ namespace SolvoMex.Net.Board
         {
             // This starts with six default-valued links. Every field is false, zero or default
             // until assigned.
-            TriggerLinks = new InputAxisLink[6];
+            TriggerLinks = new InputAxisLink[BoardDescriptor.InputAxisLinksCount];
         }
 
         /// <summary>Initializes a new instance of the <see cref="InputAxisSetup"/> type.</summary>
@@ -219,7 +219,7 @@ namespace SolvoMex.Net.Board
         {
             // This starts with six default-valued boost links, matching
             // AccelerationLimits.TriggerLinksCount.
-            TriggerLinks = new BoostAxisLink[6];
+            TriggerLinks = new BoostAxisLink[AccelerationLimits.TriggerLinksCount];
         }
 
         /// <summary>Initializes a new instance of the <see cref="AccelerationSetup"/> type.</summary>
@@ -463,7 +463,7 @@ namespace SolvoMex.Net.Board
         public JoystickSetup()
         {
             // This starts with ten default links, matching JoystickLimits.MaximumAxisMotionLinks.
-            AxisMotionLinks = new BoardMotionLink[10];
+            AxisMotionLinks = new BoardMotionLink[JoystickLimits.MaximumAxisMotionLinks];
         }
 
         /// <summary>Initializes a new instance of the <see cref="JoystickSetup"/> type.</summary>
@@ -528,7 +528,7 @@ namespace SolvoMex.Net.Board
         public BarometerSetup()
         {
             // This starts with six default-valued triggers.
-            Triggers = new KeyTrigger[6];
+            Triggers = new KeyTrigger[BoardDescriptor.BarometerTriggersCount];
         }
 
         public BarometerSetup(IBarometerSetup other)
