@@ -55,12 +55,8 @@ namespace SolvoMex.Net.Board
         {
             try
             {
-                var selector = SolvoMex.Net.Board.BoardServiceUuids.Board;
-
-                var cosa = Windows.Devices.Bluetooth.GenericAttributeProfile.GattDeviceService.ConvertShortIdToUuid((ushort)6159);
-
                 var devices = await Windows.Devices.Enumeration.DeviceInformation.FindAllAsync(
-                  Windows.Devices.Bluetooth.GenericAttributeProfile.GattDeviceService.GetDeviceSelectorFromUuid(cosa),
+                  Windows.Devices.Bluetooth.GenericAttributeProfile.GattDeviceService.GetDeviceSelectorFromUuid(BoardServiceUuids.Battery),
                   new string[] { "System.Devices.ContainerId" });
 
                 foreach (var deviceInfo in devices)

@@ -27,7 +27,7 @@ namespace SolvoMex.Net.Board
                 // 6159 is 0x180F and 10777 is 0x2A19, the standard short IDs for the Bluetooth
                 // battery service and battery level; ConvertShortIdToUuid expands them onto the
                 // Bluetooth base UUID.
-                return Windows.Devices.Bluetooth.GenericAttributeProfile.GattDeviceService.ConvertShortIdToUuid((ushort)6159);
+                return Windows.Devices.Bluetooth.GenericAttributeProfile.GattDeviceService.ConvertShortIdToUuid(6159);
             }
         }
     }
@@ -52,7 +52,7 @@ namespace SolvoMex.Net.Board
         {
             get
             {
-                return Windows.Devices.Bluetooth.GenericAttributeProfile.GattDeviceService.ConvertShortIdToUuid((ushort)10777);
+                return Windows.Devices.Bluetooth.GenericAttributeProfile.GattDeviceService.ConvertShortIdToUuid(10777);
             }
         }
 

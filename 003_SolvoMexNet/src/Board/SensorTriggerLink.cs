@@ -86,10 +86,7 @@ namespace SolvoMex.Net.Board
         /// <inheritdoc />
         public override bool Equals(object obj)
         {
-            // Non-matching or null objects get a default instance only so that the cast is never
-            // made; the result is still false because of the type check below.
-            SensorTriggerLink rhs = (obj is SensorTriggerLink) ? (SensorTriggerLink)obj : new SensorTriggerLink();
-            return (obj is SensorTriggerLink) && this.Equals(rhs);
+            return obj is SensorTriggerLink rhs && this.Equals(rhs);
         }
 
         /// <inheritdoc />
