@@ -12,9 +12,6 @@ using NLog;
 
 using SolvoMex.Base;
 
-using VMBase = ElraRia.VM;
-using Entities = ElraRia;
-
 namespace ElraRia {
     public partial class MainWindow : Window {
         /// <summary>
@@ -25,7 +22,7 @@ namespace ElraRia {
 
         public VM.SuiteModel SuiteModel { get; } = new VM.SuiteModel();
 
-        public VMBase.ToastModel ToastModel { get; } = new VMBase.ToastModel();
+        public VM.ToastModel ToastModel { get; } = new VM.ToastModel();
         /// <summary>
         /// Navigation stack: the last entry is the page on screen, and the back button is enabled
         /// only with two or more entries.
@@ -44,8 +41,8 @@ namespace ElraRia {
             // touching the window.
             keyboardWatcher.KeyUp += new Model.RawKeyEventHandler(KeyboardWatcher_KeyUp);
 
-            ((INotifyPropertyChanged)Entities.BoardSuite.Suite.RemoteProducts).PropertyChanged += RemoteProducts_PropertyChanged;
-            Entities.BoardSuite.Suite.PropertyChanged += Suite_PropertyChanged;
+            BoardSuite.Suite.RemoteProducts.PropertyChanged += RemoteProducts_PropertyChanged;
+            BoardSuite.Suite.PropertyChanged += Suite_PropertyChanged;
         }
 
         /// <summary>
@@ -55,9 +52,9 @@ namespace ElraRia {
         void RemoteProducts_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             Dispatcher.Invoke(() => {
                 switch(e.PropertyName) {
-                case nameof(Entities.BoardSuite.Suite.RemoteProducts.Suite):
+                case nameof(BoardSuite.Suite.RemoteProducts.Suite):
                     var appInfo = AssemblyMetadata.GetExecutingAttributes();
-                    var suiteProduct = Entities.BoardSuite.Suite.RemoteProducts.Suite;
+                    var suiteProduct = BoardSuite.Suite.RemoteProducts.Suite;
                     // Throws if the remote version string is not a parseable version; nothing here
                     // catches that.
                     var version = new Version(suiteProduct.Version);
@@ -65,11 +62,11 @@ namespace ElraRia {
                     // The toast is shown only when the remote version is strictly newer, e.g.
                     // 1.4.0 against a running 1.3.9.
                     if(version.CompareTo(appInfo.Version) > 0) {
-                        var toast = new VMBase.Toast {
-                            Type = VMBase.ToastType.Question0,
+                        var toast = new VM.Toast {
+                            Type = VM.ToastType.Question0,
                             Title = "New version available",
                             Details = "You can download it by following the below link.",
-                            Buttons = VMBase.ToastButton.MakeQuestion("Download", () => {
+                            Buttons = VM.ToastButton.MakeQuestion("Download", () => {
                                 // Only absolute http or https links are opened, so the remote link
                                 // cannot launch a local file or another scheme.
                                 if(Uri.TryCreate(suiteProduct.Link, UriKind.Absolute, out var downloadUri)
@@ -95,7 +92,7 @@ namespace ElraRia {
         void Suite_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             Dispatcher.Invoke(() => {
                 switch(e.PropertyName) {
-                case nameof(Entities.BoardSuite.Suite.EmulationState):
+                case nameof(BoardSuite.Suite.EmulationState):
                     UpdateEmulationUI();
 
                     break;
@@ -106,7 +103,7 @@ namespace ElraRia {
         private async void Window_Loaded(object sender, RoutedEventArgs e) {
             // The query is deferred, so each board is wrapped in a new item model whenever the
             // list re-enumerates the source.
-            MenuListBox.ItemsSource = Entities.BoardSuite.Suite.Boards
+            MenuListBox.ItemsSource = BoardSuite.Suite.Boards
                 .Select(x => new VM.BoardItemModel(x));
             // Selecting the first item raises SelectionChanged, which shows that board's home
             // view; with no boards nothing is selected.
@@ -119,7 +116,7 @@ namespace ElraRia {
             try {
                 // A failed product update is swallowed, so a missing network only costs the
                 // new-version notice.
-                await Entities.BoardSuite.Suite.UpdateRemoteProductsAsync();
+                await BoardSuite.Suite.UpdateRemoteProductsAsync();
             }
             catch {
                 Console.WriteLine("Unable to update products");
@@ -155,11 +152,11 @@ namespace ElraRia {
                 // File.Create truncates an existing file, so the chosen profile is fully
                 // overwritten.
                 using(var stream = System.IO.File.Create(saveFileDialog.FileName)) {
-                    new BoardXmlDocument(Entities.BoardSuite.Suite)
+                    new BoardXmlDocument(BoardSuite.Suite)
                         .Save(stream);
                 }
 
-                ShowMessage("Saved profile for all boards.", VMBase.ToastType.Success);
+                ShowMessage("Saved profile for all boards.", VM.ToastType.Success);
             }
         }
 
@@ -175,44 +172,44 @@ namespace ElraRia {
                 using(var stream = System.IO.File.OpenRead(openFileDialog.FileName)) {
                     // A load that fails is logged and reported, and nothing is sent to the boards.
                     try {
-                        new BoardXmlDocument(Entities.BoardSuite.Suite)
+                        new BoardXmlDocument(BoardSuite.Suite)
                             .Load(stream);
                     }
                     catch(AggregateException ex) {
                         ex.InnerExceptions.ForEach(x => { logger.Error(x.Message); });
-                        ShowMessage("Failed to load profile. Please check the file.", VMBase.ToastType.Error);
+                        ShowMessage("Failed to load profile. Please check the file.", VM.ToastType.Error);
                         return;
                     }
                     catch(Exception ex) {
                         logger.Error(ex.Message);
-                        ShowMessage("Failed to load profile. Please check the file.", VMBase.ToastType.Error);
+                        ShowMessage("Failed to load profile. Please check the file.", VM.ToastType.Error);
                         return;
                     }
                 }
 
                 // The profile is pushed to boards only when at least one is working; otherwise the
                 // loaded values stay in memory only.
-                if(Entities.BoardSuite.Suite.HasWorkingBoards) {
-                    ShowMessage("Starting uploading profile to boards.", VMBase.ToastType.Question0);
+                if(BoardSuite.Suite.HasWorkingBoards) {
+                    ShowMessage("Starting uploading profile to boards.", VM.ToastType.Question0);
 
                     try {
-                        await Entities.BoardSuite.Suite.SendPropertiesAsync();
-                        ShowMessage("Loaded profile for all boards.", VMBase.ToastType.Success);
+                        await BoardSuite.Suite.SendPropertiesAsync();
+                        ShowMessage("Loaded profile for all boards.", VM.ToastType.Success);
                     }
                     catch(Exception ex) {
                         Console.WriteLine("Load exception: " + ex.Message);
-                        ShowMessage("Failed to load profile. Please check your gloves.", VMBase.ToastType.Error);
+                        ShowMessage("Failed to load profile. Please check your gloves.", VM.ToastType.Error);
                     }
                 }
                 else {
-                    ShowMessage("No one board for loading profile found. Please connect at least one board.", VMBase.ToastType.Error);
+                    ShowMessage("No one board for loading profile found. Please connect at least one board.", VM.ToastType.Error);
                 }
             }
         }
 
         private async void TareButton_Click(object sender, RoutedEventArgs e) {
-            if(!Entities.BoardSuite.Suite.HasWorkingBoards) {
-                ShowMessage("Nothing to tare. Please connect at least one board.", VMBase.ToastType.Error);
+            if(!BoardSuite.Suite.HasWorkingBoards) {
+                ShowMessage("Nothing to tare. Please connect at least one board.", VM.ToastType.Error);
             }
             else {    
                 var view = new TareProcessView();
@@ -235,20 +232,20 @@ namespace ElraRia {
                 try {
                     // The steps run in this order, with pauses between them: tare, reset the IMU
                     // filter, calibrate the gyro, then commit.
-                    await Entities.BoardSuite.Suite.TareAsync();
+                    await BoardSuite.Suite.TareAsync();
                     await Task.Delay(3 * 1024);
 
-                    await Entities.BoardSuite.Suite.ResetImuFilterAsync();
+                    await BoardSuite.Suite.ResetImuFilterAsync();
                     await Task.Delay(3 * 1024);
 
-                    await Entities.BoardSuite.Suite.CalibrateGyroAsync();
-                    await Entities.BoardSuite.Suite.CommitChangesAsync();
+                    await BoardSuite.Suite.CalibrateGyroAsync();
+                    await BoardSuite.Suite.CommitChangesAsync();
 
-                    ShowMessage("All gloves were tared.", VMBase.ToastType.Success);
+                    ShowMessage("All gloves were tared.", VM.ToastType.Success);
                 }
                 catch(Exception ex) {
                     Console.WriteLine("Taring exeption: " + ex.Message);
-                    ShowMessage("Failed to tare. Please check your gloves.", VMBase.ToastType.Error);
+                    ShowMessage("Failed to tare. Please check your gloves.", VM.ToastType.Error);
                 }
 
                 // Reached on both success and failure, so the window content is always restored.
@@ -260,13 +257,10 @@ namespace ElraRia {
         /// Takes fractions of the virtual desktop from 0 to 1; absolute mouse coordinates span 0 to
         /// 65535, so 0.5 maps to 32767.5.
         /// </summary>
-        void MoveMouseToPosition(double x0, double y0) {
-            var sim = new WindowsInput.InputSimulator();
+        void MoveMouseToPosition(double x, double y) {
+            var simulator = new WindowsInput.InputSimulator();
 
-            var xx = x0 * 65535;
-            var yy = y0 * 65535;
-
-            sim.Mouse.MoveMouseToPositionOnVirtualDesktop(xx, yy);
+            simulator.Mouse.MoveMouseToPositionOnVirtualDesktop(x * 65535, y * 65535);
         }
 
         /// <summary>
@@ -274,46 +268,46 @@ namespace ElraRia {
         /// Partially, starts it.
         /// </summary>
         private async void SwitchEmulation() {
-            if(!Entities.BoardSuite.Suite.HasWorkingBoards) {
-                ShowMessage("Unable to start emulation. Please connect at least one board.", VMBase.ToastType.Error);
+            if(!BoardSuite.Suite.HasWorkingBoards) {
+                ShowMessage("Unable to start emulation. Please connect at least one board.", VM.ToastType.Error);
                 return;
             }
 
             try {
-                if(Entities.BoardSuite.Suite.EmulationState != Entities.BoardEmulationState.Running) {
-                    await Entities.BoardSuite.Suite.EmulationStateWriteAsync(true);
+                if(BoardSuite.Suite.EmulationState != BoardEmulationState.Running) {
+                    await BoardSuite.Suite.EmulationStateWriteAsync(true);
 
                     // Centers the cursor on the virtual desktop once emulation starts.
                     MoveMouseToPosition(0.5, 0.5);
 
-                    ShowMessage("Started emulation mode", VMBase.ToastType.Success);
+                    ShowMessage("Started emulation mode", VM.ToastType.Success);
                 }
                 else {
-                    await Entities.BoardSuite.Suite.EmulationStateWriteAsync(false);
+                    await BoardSuite.Suite.EmulationStateWriteAsync(false);
 
-                    ShowMessage("Stopped emulation mode", VMBase.ToastType.Success);
+                    ShowMessage("Stopped emulation mode", VM.ToastType.Success);
                 }
             }
             catch(Exception ex) {
                 // Also reported when stopping fails, since both directions share this handler.
-                ShowMessage("Failed to start emulation. Please check your gloves.", VMBase.ToastType.Error);
+                ShowMessage("Failed to start emulation. Please check your gloves.", VM.ToastType.Error);
                 Console.WriteLine("Set state exeption: " + ex.Message);
             }
         }
 
         private void UpdateEmulationUI() {
-            var keyName = Entities.BoardSuite.Suite.EmulationEnablingKeyname;
+            var keyName = BoardSuite.Suite.EmulationEnablingKeyname;
 
             // Partially is treated like Stopped, so the button offers to start.
-            switch(Entities.BoardSuite.Suite.EmulationState) {
-            case Entities.BoardEmulationState.Stopped:
-            case Entities.BoardEmulationState.Partially:
+            switch(BoardSuite.Suite.EmulationState) {
+            case BoardEmulationState.Stopped:
+            case BoardEmulationState.Partially:
                 EmulationStateTitle.Text = "Start Emulation";
                 EmulationStateDetail.Text = string.Format("Press '{0}' for starting", keyName);
 
                 EmulationStateButton.ClearValue(Control.BackgroundProperty);
                 break;
-            case Entities.BoardEmulationState.Running:
+            case BoardEmulationState.Running:
                 EmulationStateTitle.Text = "Stop Emulation";
                 EmulationStateDetail.Text = string.Format("Press '{0}' for stopping", keyName);
 
@@ -328,7 +322,7 @@ namespace ElraRia {
 
         private void KeyboardWatcher_KeyUp(object sender, Model.RawKeyEventArgs args) {
             // The key name is parsed on every key-up; a name that is not a Key member throws here.
-            var emulationKey = (System.Windows.Input.Key)Enum.Parse(typeof(System.Windows.Input.Key), Entities.BoardSuite.Suite.EmulationEnablingKeyname);
+            var emulationKey = (System.Windows.Input.Key)Enum.Parse(typeof(System.Windows.Input.Key), BoardSuite.Suite.EmulationEnablingKeyname);
 
             if(args.Key == emulationKey) {
                 // The listener raises events off the UI thread, so the toggle runs through the
@@ -345,12 +339,12 @@ namespace ElraRia {
 
         #region Toasts
 
-        public void ShowMessage(VMBase.Toast toast, TimeSpan delay) {
+        public void ShowMessage(VM.Toast toast, TimeSpan delay) {
             ToastModel.Show(toast, delay);
         }
 
-        public void ShowMessage(string message, VMBase.ToastType type, TimeSpan delay) {
-            var toast = new VMBase.Toast {
+        public void ShowMessage(string message, VM.ToastType type, TimeSpan delay) {
+            var toast = new VM.Toast {
                 Type = type,
                 Title = "Operation Status",
                 Details = message
@@ -362,7 +356,7 @@ namespace ElraRia {
         /// <summary>
         /// Default status messages stay for five seconds.
         /// </summary>
-        public void ShowMessage(string message, VMBase.ToastType type) {
+        public void ShowMessage(string message, VM.ToastType type) {
             ShowMessage(message, type, TimeSpan.FromSeconds(5));
         }
 
@@ -558,7 +552,7 @@ namespace ElraRia {
                 }
             }
             else {
-                Entities.BoardSuite.Suite.StartScan();
+                BoardSuite.Suite.StartScan();
             }
         }
     }
