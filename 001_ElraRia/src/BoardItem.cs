@@ -58,8 +58,7 @@ namespace ElraRia
             get => mouseSetup;
             set
             {
-                MouseSetup mouseSetup = new MouseSetup(value);
-                this.mouseSetup = mouseSetup;
+                mouseSetup = new MouseSetup(value);
                 DetectIsSetupChanged();
             }
         }
@@ -69,8 +68,7 @@ namespace ElraRia
             get => joystickSetup;
             set
             {
-                JoystickSetup joystickSetup = new JoystickSetup(value);
-                this.joystickSetup = joystickSetup;
+                joystickSetup = new JoystickSetup(value);
                 DetectIsSetupChanged();
             }
         }
@@ -90,8 +88,7 @@ namespace ElraRia
             get => inputAxisSetup;
             set
             {
-                InputAxisSetup inputAxisSetup = new InputAxisSetup(value);
-                this.inputAxisSetup = inputAxisSetup;
+                inputAxisSetup = new InputAxisSetup(value);
                 DetectIsSetupChanged();
             }
         }
@@ -101,8 +98,7 @@ namespace ElraRia
             get => accelerationSetup;
             set
             {
-                AccelerationSetup accelerationSetup = new AccelerationSetup(value);
-                this.accelerationSetup = accelerationSetup;
+                accelerationSetup = new AccelerationSetup(value);
                 DetectIsSetupChanged();
             }
         }
@@ -124,21 +120,21 @@ namespace ElraRia
         private void DetectIsSetupChanged()
         {
             bool isSetupChanged = false;
-            if (Status is BoardItemStatus.Working working)
+            if (Status is BoardItemStatus.Working)
             {
-                bool eMouseChanged = mouseSetup.Equals(boardPeripheral.MouseSetup);
-                bool eJoystickChanged = joystickSetup.Equals(boardPeripheral.JoystickSetup);
-                bool eFingerChanged = fingerSetup.Equals(boardPeripheral.FingerSetup);
-                bool eInputAxisChanged = inputAxisSetup.Equals(boardPeripheral.InputAxisSetup);
-                bool eAccelerationChanged = accelerationSetup.Equals(boardPeripheral.AccelerationSetup);
-                bool eBarometerChanged = barometerSetup.Equals(boardPeripheral.BarometerSetup);
-                bool eModesChanged = emulationModes.Equals(boardPeripheral.EmulationModes);
+                bool mouseUnchanged = mouseSetup.Equals(boardPeripheral.MouseSetup);
+                bool joystickUnchanged = joystickSetup.Equals(boardPeripheral.JoystickSetup);
+                bool fingerUnchanged = fingerSetup.Equals(boardPeripheral.FingerSetup);
+                bool inputAxisUnchanged = inputAxisSetup.Equals(boardPeripheral.InputAxisSetup);
+                bool accelerationUnchanged = accelerationSetup.Equals(boardPeripheral.AccelerationSetup);
+                bool barometerUnchanged = barometerSetup.Equals(boardPeripheral.BarometerSetup);
+                bool modesUnchanged = emulationModes.Equals(boardPeripheral.EmulationModes);
                 // User info is compared in its encoded byte form, matching what is written back to
                 // the board; absent board bytes count as a change, as in SendPropertiesAsync.
-                bool eUserInfoChanged = boardPeripheral.UserInfo != null && userInfoCoder.Encode(userInfo).SequenceEqual(boardPeripheral.UserInfo);
+                bool userInfoUnchanged = boardPeripheral.UserInfo != null && userInfoCoder.Encode(userInfo).SequenceEqual(boardPeripheral.UserInfo);
 
-                isSetupChanged = !eMouseChanged || !eJoystickChanged || !eFingerChanged || !eModesChanged || !eInputAxisChanged || !eAccelerationChanged ||
-                                 !eBarometerChanged || !eUserInfoChanged;
+                isSetupChanged = !mouseUnchanged || !joystickUnchanged || !fingerUnchanged || !modesUnchanged || !inputAxisUnchanged || !accelerationUnchanged ||
+                                 !barometerUnchanged || !userInfoUnchanged;
             }
 
             if (IsSetupChanged != isSetupChanged)
@@ -312,8 +308,7 @@ namespace ElraRia
 
                     if (!compatible)
                     {
-                        string minecessaryVersion = BoardDescriptor.MinimumFirmwareVersion.ToString();
-                        throw new FirmwareException("Minimum supported version of firmware is " + minecessaryVersion);
+                        throw new FirmwareException("Minimum supported version of firmware is " + BoardDescriptor.MinimumFirmwareVersion);
                     }
 
                     await Do(boardPeripheral.BatteryLevelReadAsync);
