@@ -61,8 +61,7 @@ namespace ElraRia
 
             try
             {
-                var compassType = BoardStreamType.Compass;
-                await board.RequestStreamAsync(compassType);
+                await board.RequestStreamAsync(BoardStreamType.Compass);
             }
             catch
             {
@@ -84,8 +83,7 @@ namespace ElraRia
 
             try
             {
-                var compassType = BoardStreamType.Compass;
-                await board.ReleaseStreamAsync(compassType);
+                await board.ReleaseStreamAsync(BoardStreamType.Compass);
             }
             catch
             {
@@ -158,9 +156,8 @@ namespace ElraRia
 
                 menuItem.SetupButton.IsEnabled = false;
 
-                if (board.Status is BoardItemStatus.Disconnected)
+                if (board.Status is BoardItemStatus.Disconnected status)
                 {
-                    var status = board.Status as BoardItemStatus.Disconnected;
                     UpdateWarningUI(true, status.Reason);
                 }
                 else
@@ -223,20 +220,12 @@ namespace ElraRia
 
         private void AdvancedSettingsButton_Click(object sender, RoutedEventArgs e)
         {
-            IDisplayedContent page = null;
-
-            page = new ExtraSettingsPage(board);
-
-            MainWindow.Current.Push(page);
+            MainWindow.Current.Push(new ExtraSettingsPage(board));
         }
 
         private void FirmwareMaintainceButton_Click(object sender, RoutedEventArgs e)
         {
-            IDisplayedContent page = null;
-
-            page = new BoardUSBPage();
-
-            MainWindow.Current.Push(page);
+            MainWindow.Current.Push(new BoardUSBPage());
         }
 
         #endregion

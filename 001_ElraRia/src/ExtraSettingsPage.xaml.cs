@@ -193,8 +193,7 @@ namespace ElraRia
 
         private void ImuButton_Click(object sender, RoutedEventArgs e)
         {
-            var bfp = new BoardFilterPage(this.board);
-            MainWindow.Current.Push(bfp);
+            MainWindow.Current.Push(new BoardFilterPage(this.board));
         }
     }
 }
