@@ -182,10 +182,10 @@ namespace ElraRia
                 
             if (ExpectedDirection != null)
             {
-                Vector3f vec = (Vector3f)ExpectedDirection;
+                Vector3f direction = (Vector3f)ExpectedDirection;
 
-                float q = Vector3f.Dot(acceleration.Normalized(), vec.Normalized());
-                directed = acceleration * Math.Max(q, 0);
+                float cosine = Vector3f.Dot(acceleration.Normalized(), direction.Normalized());
+                directed = acceleration * Math.Max(cosine, 0);
             } else
             {
                 directed = acceleration;

@@ -75,13 +75,12 @@ namespace ElraRia
 
         void UpdateColor()
         {
-            var bb = this.board;
             // The icon is rebuilt from the base asset each time and tinted to match the
             // foreground: white on red for unsaved changes, black on green otherwise.
             var baseIcon = new System.Windows.Media.Imaging.BitmapImage(Asset.FileUri("icon-save.png"));
             var baseIconBitmap = BitmapConverter.ToBitmap(baseIcon);
             System.Drawing.Color color;
-            if (bb?.IsSetupChanged == true)
+            if (this.board?.IsSetupChanged == true)
             {
                 this.Background = GetSolidBrush("#BD2031");
                 this.Foreground = GetSolidBrush("#FFFFFF");

@@ -22,10 +22,10 @@ namespace ElraRia
         /// </summary>
         void OnSuitePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var b = this.suite.PairedBoardOfPeripheral(this.boardPeripheral);
-            if (this.board != b)
+            var pairedBoard = this.suite.PairedBoardOfPeripheral(this.boardPeripheral);
+            if (this.board != pairedBoard)
             {
-                this.board = b;
+                this.board = pairedBoard;
                 NotifyPropertyChanged("Title");
             }
         }

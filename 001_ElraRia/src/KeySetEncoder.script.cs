@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using SolvoMex.Base;
 
 namespace ElraRia {
     public static class KeySetEncoder {
@@ -20,7 +21,7 @@ namespace ElraRia {
         /// whitespace and parentheses are stripped before splitting.
         /// </summary>
         public static short[] Parse(string value) {
-            var result = new short[6];
+            var result = new short[KeyTrigger.KeysCount];
             char[] separatorKeys = {' ', ')', '(', '\r', '\t', '\n'};
             string[] components = value.Replace(separatorKeys, "").Split(';');
             for(int i = 0; i < Math.Min(result.Length, components.Length); ++i) {

@@ -8,9 +8,7 @@ namespace ElraRia {
         /// removed.
         /// </summary>
         public static string Replace(this string s, char[] separators, string newVal) {
-            string[] temp;
-            temp = s.Split(separators, StringSplitOptions.RemoveEmptyEntries);
-            return String.Join(newVal, temp);
+            return String.Join(newVal, s.Split(separators, StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }
