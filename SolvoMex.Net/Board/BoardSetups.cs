@@ -484,14 +484,14 @@ namespace SolvoMex.Net.Board
         /// </summary>
         public override string ToString()
         {
-            var sb = "";
+            var result = "";
             int index = 0;
             foreach (var link in AxisMotionLinks)
             {
-                sb += String.Format("{0} = {1}, ", index, link);
+                result += String.Format("{0} = {1}, ", index, link);
                 ++index;
             }
-            return sb;
+            return result;
         }
 
         public bool Equals(IJoystickSetup rhs)

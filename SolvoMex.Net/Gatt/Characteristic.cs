@@ -53,8 +53,8 @@ namespace SolvoMex.Net.Gatt {
             DataReader.FromBuffer(args.CharacteristicValue).ReadBytes(resultBytes);
             // Formats the bytes as space-separated hex pairs for the trace log, e.g. {0x0A, 0xFF}
             // becomes "0A FF".
-            string s = BitConverter.ToString(resultBytes).Replace("-", " ");
-            logger.Trace("Changed characteristic value " + sender.Uuid + " [" + s + "]");
+            string hexBytes = BitConverter.ToString(resultBytes).Replace("-", " ");
+            logger.Trace("Changed characteristic value " + sender.Uuid + " [" + hexBytes + "]");
 
             // A subscriber may leave while a value arrives; with none left, no event is raised.
             if (valueChanged != null) {
