@@ -164,8 +164,8 @@ namespace ElraRia
             if (e.StreamType == BoardStreamType.LinearAcceleration)
             {
 
-                BoardFloatVectorEventArgs a = e as BoardFloatVectorEventArgs;
-                Track(a.Value);
+                BoardFloatVectorEventArgs vectorArgs = e as BoardFloatVectorEventArgs;
+                Track(vectorArgs.Value);
             }
         }
 

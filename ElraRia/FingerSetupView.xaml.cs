@@ -108,8 +108,7 @@ namespace ElraRia
             TriggerComboBox.SelectedIndex = 0;
             try
             {
-                var sensorValues = BoardStreamType.Sensors;
-                await board.RequestStreamAsync(sensorValues);
+                await board.RequestStreamAsync(BoardStreamType.Sensors);
             }
             catch
             {
@@ -122,8 +121,7 @@ namespace ElraRia
             board.DataRequested -= Board_DataRequested;
             try
             {
-                var sensorValues = BoardStreamType.Sensors;
-                await board.ReleaseStreamAsync(sensorValues);
+                await board.ReleaseStreamAsync(BoardStreamType.Sensors);
             }
             catch
             {
@@ -200,9 +198,7 @@ namespace ElraRia
             var sensor = board.UserInfo.SensorAssembly.TryFindSensor(sensorIndex);
             var trigger = sensorLink.GetKeyTrigger(triggerIndex);
             
-            {
-                TriggerPanel.SetFingerTrigger(trigger, sensor.IsValueInverted);
-            }
+            TriggerPanel.SetFingerTrigger(trigger, sensor.IsValueInverted);
         }
 
         void UpdateSensorUI()
