@@ -18,7 +18,7 @@ namespace ElraRia.Pages
         private BoardMotionLink[] motionLinks;
         private bool isUpdating;
         private int selectedMotionLinkIndex;
-        private int selectedAxisDescriptionIndex;
+        private int selectedEnclosureProviderIndex;
         private IReadOnlyList<MotionLinkDescriptor> descriptors;
 
         public BoardItem Board;
@@ -152,7 +152,7 @@ namespace ElraRia.Pages
 
             // Takes the virtual axis from the enclosure at the same position as the selected link,
             // in the chosen provider's list.
-            var virtualAxis = (byte)EnclosureProviders[selectedAxisDescriptionIndex].Enclosures.ToArray()[selectedMotionLinkIndex].Value;
+            var virtualAxis = EnclosureProviders[selectedEnclosureProviderIndex].Enclosures.ToArray()[selectedMotionLinkIndex].Value;
 
             if (motionLink.VirtualAxis != virtualAxis)
                 {
@@ -210,12 +210,11 @@ namespace ElraRia.Pages
         {
             DetectorContainer.Visibility = Visibility.Visible;
 
-            var motionLink     = motionLinks[selectedMotionLinkIndex];
             var detector       = new MotionLinkDetector(Board, descriptors.ToArray());
 
             detector.PropertyChanged += delegate (object o, PropertyChangedEventArgs args)
                 {
-                    var descriptorIndex = (int)Arithmetic.NotFoundIndex;
+                    var descriptorIndex = Arithmetic.NotFoundIndex;
                     switch (args.PropertyName)
                     {
                         case nameof(detector.Progress):
@@ -339,8 +338,8 @@ namespace ElraRia.Pages
         {
             if (IsInitialized)
             {
-                selectedAxisDescriptionIndex = TypesComboBox.SelectedIndex;
-                var enclosureProvider        = EnclosureProviders[selectedAxisDescriptionIndex];
+                selectedEnclosureProviderIndex = TypesComboBox.SelectedIndex;
+                var enclosureProvider        = EnclosureProviders[selectedEnclosureProviderIndex];
 
                 AxesComboBox.ItemsSource     = enclosureProvider.Enclosures;
                 // Selecting the first axis again makes the link shown match the newly chosen
